@@ -1,0 +1,8 @@
+using System;
+
+public class BktException : Exception
+{
+    public BktException(string message) : base(message)
+	{
+	}
+}
