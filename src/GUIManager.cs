@@ -112,7 +112,7 @@ public class GUIManager : MonoBehaviourExtension
 	 * @param include Include the end frame
 	 * @catch ArgumentException from or to has wrong arguments.
 	 */	
-	public void PlayFromTo(MovieClip mc, object from, object to, System.Action<MovieClip> completeDelegate=null, bool include=false)
+	public void PlayFromTo(MovieClip mc, object from, object to, System.Action<MovieClip> completeDelegate, bool include=false)
 	{
 		if(!_listPlay.ContainsKey(mc))
 		{
