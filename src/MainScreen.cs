@@ -327,8 +327,8 @@ public class MainScreen : PageGUI
 		if (size.x != Screen.width || size.y != Screen.height || _isForceReInit)
 		{
 			_isForceReInit = false;
-			size = new Vector2(Screen.width, Screen.height);
 			this._ReInit();
+			size = new Vector2(Screen.width, Screen.height);
 		}
 
 		if (this._drag)
@@ -714,7 +714,7 @@ public class MainScreen : PageGUI
 		this._Refresh();
 		this._GraphClear();
 		this.fractionButtonVisible = this._ButtonDetect();
-		if (this._targetPage > 0)
+		if (this._targetPage > 0 && isVertical != size.y > size.x)
 		{
 			if (isVertical)
 			{
