@@ -32,8 +32,6 @@ public static class Program
 		}) { IsBackground = true }.Start();
 
 		EngineDriver.Start(args.Length > 0 ? args[0] : "Config");
-		Console.WriteLine("Scene " + Application.loadedLevelName);
-		string scene = Application.loadedLevelName;
 		IEnumerator<object> command = null;
 		Stopwatch clock = Stopwatch.StartNew();
 		while (!EngineDriver.quit)
@@ -49,11 +47,6 @@ public static class Program
 			}
 			if (!needFrame && input.IsCompleted) break;
 			EngineDriver.Frame();
-			if (scene != Application.loadedLevelName)
-			{
-				scene = Application.loadedLevelName;
-				Console.WriteLine("Scene " + scene);
-			}
 			long wait = (long)(EngineDriver.frameCount * 1000 / 60) - clock.ElapsedMilliseconds;
 			if (wait > 0) Thread.Sleep((int)wait);
 		}

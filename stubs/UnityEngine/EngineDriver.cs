@@ -254,6 +254,7 @@ namespace UnityEngine
 			_started.Clear();
 			_invokes.Clear();
 			_scene = scene;
+			Console.WriteLine("Scene " + scene.name);
 			_loading = true;
 			try
 			{
