@@ -197,8 +197,8 @@ namespace pumpkin.display
 	{
 		internal int frames = 1;
 		internal readonly Dictionary<string, int> labels = new Dictionary<string, int>();
-		/// <summary>Children the symbol shows on one frame only, with that frame and their index.</summary>
-		internal readonly List<KeyValuePair<DisplayObject, int>> frameChildren = new List<KeyValuePair<DisplayObject, int>>();
+		/// <summary>Children the symbol shows on one frame only, with that frame and their place among the symbol's children.</summary>
+		internal readonly List<(DisplayObject child, int frame, int index)> frameChildren = new List<(DisplayObject, int, int)>();
 		int _frame = 1;
 		bool _playing;
 
@@ -252,11 +252,11 @@ namespace pumpkin.display
 		public void setFrame(int frame)
 		{
 			_frame = Mathf.Clamp(frame, 1, frames);
-			foreach (KeyValuePair<DisplayObject, int> fc in frameChildren)
+			foreach (var fc in frameChildren)
 			{
-				bool shown = fc.Value == _frame;
-				if (shown && fc.Key.parent != this) addChildAt(fc.Key, frameChildren.IndexOf(fc));
-				else if (!shown && fc.Key.parent == this) removeChild(fc.Key);
+				bool shown = fc.frame == _frame;
+				if (shown && fc.child.parent != this) addChildAt(fc.child, fc.index);
+				else if (!shown && fc.child.parent == this) removeChild(fc.child);
 			}
 		}
 

@@ -101,7 +101,7 @@ namespace pumpkin.utils
 				child.y = _Float(e, "y");
 				if (e.HasAttribute("frame"))
 				{
-					mc.frameChildren.Add(new KeyValuePair<DisplayObject, int>(child, (int)_Float(e, "frame")));
+					mc.frameChildren.Add((child, (int)_Float(e, "frame"), mc.numChildren));
 					if (_Float(e, "frame") == 1) mc.addChild(child);
 				}
 				else mc.addChild(child);
