@@ -84,8 +84,15 @@ namespace UnityEngine
 		public static void RegisterResource(string path, Object obj)
 		{
 			GameObject go = obj as GameObject;
-			if (go != null) _objects.Remove(go);
+			if (go != null) _objects.RemoveAll(o => _IsUnder(o.transform, go.transform));
 			_resources[path] = obj;
+		}
+
+		static bool _IsUnder(Transform t, Transform root)
+		{
+			for (; t != null; t = t.parent)
+				if (t == root) return true;
+			return false;
 		}
 
 		internal static Object FindResource(string path)
