@@ -36,6 +36,7 @@ public class ProgramTests
 		string screen = Play.Screen();
 		Assert.Contains("=0.75", screen);
 		Assert.Contains("[Line] 4", screen);
+		Assert.Equal(4, Play.Element<MathScreenGUI>("ScreenCalc").TextLineCount());
 	}
 
 	[Theory]
@@ -73,23 +74,57 @@ public class ProgramTests
 		return rows.Last(r => r.Contains("[Cursor]"));
 	}
 
-	[Fact]
-	public void Editing_BackspaceRemovesWholeTokensAndHoldingClears()
+	[Theory]
+	[InlineData(new[] { 30 }, "7 + sin")]
+	[InlineData(new[] { 19 }, "7 + ln")]
+	[InlineData(new[] { 20 }, "7 +")]
+	[InlineData(new[] { 25 }, "7 +")]
+	[InlineData(new[] { 15 }, "7 +")]
+	[InlineData(new[] { 32 }, "7 +")]
+	[InlineData(new[] { 31 }, "7 +")]
+	[InlineData(new[] { 14, 1, 37, 2, 38 }, "7 +")]
+	[InlineData(new[] { 2, 23 }, "7 + 2")]
+	[InlineData(new[] { 2, 34 }, "7 + 2")]
+	[InlineData(new[] { 2, 36 }, "7 + 2")]
+	public void Editing_BackspaceRemovesAWholeToken(int[] token, string left)
 	{
 		Play.Landscape();
-		Play.Keys(7, 26, 30);
-		Assert.Contains("7 + sin (", _Row());
+		Play.Keys(7, 26);
+		Play.Keys(token);
 		Play.Keys(10);
-		Assert.EndsWith(": 7 + sin [Cursor]", _Row());
-		Play.Keys(10);
-		Assert.EndsWith(": 7 + [Cursor]", _Row());
-		Play.Keys(14, 1, 37, 2, 38, 10);
-		Assert.EndsWith(": 7 + [Cursor]", _Row());
-		Play.Keys(2, 36, 2, 39, 10);
-		Assert.EndsWith(": 7 + 2 [Cursor]", _Row());
+		Assert.EndsWith(": " + left + " [Cursor]", _Row());
+	}
+
+	[Fact]
+	public void Editing_HoldingBackspaceClearsTheRow()
+	{
+		Play.Landscape();
 		Play.Keys(1, 2, 3);
+		Play.Do("hold Button_10 0.5", "wait 0.5");
+		Assert.EndsWith(": 12 [Cursor]", _Row());
 		Play.Do("hold Button_10 1", "wait 0.5");
 		Assert.EndsWith(": [Cursor]", _Row());
+	}
+
+	[Theory]
+	[InlineData(new int[0], 26, false)]
+	[InlineData(new int[0], 21, true)]
+	[InlineData(new[] { 7 }, 30, false)]
+	[InlineData(new[] { 7 }, 25, false)]
+	[InlineData(new[] { 7 }, 18, false)]
+	[InlineData(new[] { 7, 26 }, 22, false)]
+	[InlineData(new[] { 7, 26 }, 30, true)]
+	[InlineData(new[] { 7, 26 }, 21, true)]
+	[InlineData(new[] { 7, 21, 21 }, 21, false)]
+	[InlineData(new[] { 7, 13 }, 13, false)]
+	[InlineData(new[] { 7, 13, 5, 26, 1 }, 13, true)]
+	public void Editing_InputRulesEnableOnlyTheKeysThatMayFollow(int[] typed, int key, bool enabled)
+	{
+		Play.Landscape();
+		Play.Keys(typed);
+		ButtonGUI button = Play.Element<ButtonGUI>("Button_" + key);
+		Assert.Equal(enabled, button.active);
+		Assert.Equal(enabled ? 1f : 0.5f, button.mc.alpha);
 	}
 
 	[Fact]
@@ -101,13 +136,10 @@ public class ProgramTests
 	}
 
 	[Fact]
-	public void Editing_ForbiddenKeysAreDisabledAndARowStopsAt150Characters()
+	public void Editing_ARowStopsAt150Characters()
 	{
 		Play.Landscape();
-		Assert.Equal(0.5f, Play.Element<ButtonGUI>("Button_26").mc.alpha);
-		Assert.False(Play.Element<ButtonGUI>("Button_26").active);
 		Play.Keys(1);
-		Assert.Equal(1f, Play.Element<ButtonGUI>("Button_26").mc.alpha);
 		for (int i = 0; i < 80; i++)
 			Play.Do("tap Button_26", "tap Button_1");
 		Assert.Equal(0.5f, Play.Element<ButtonGUI>("Button_1").mc.alpha);
