@@ -565,7 +565,7 @@ public class MainScreen : PageGUI
 						this._screenGraphGui.CenterPoint();
 						if (_screenHistory != null)
 						{
-							this._screenHistory.AddTextLine(resultAndRemove[i].pos.x.ToString("0.00") + ", " + resultAndRemove[i].pos.y.ToString("0.00"));
+							this._screenHistory.AddTextLine(resultAndRemove[i].pos.x.ToString("0.00") + "; " + resultAndRemove[i].pos.y.ToString("0.00"));
 							if (this._screenHistory.TextLineCount() > 5)
 								this._screenHistory.RemoveTextLine(0);
 						}

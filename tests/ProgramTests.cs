@@ -211,12 +211,12 @@ public class ProgramTests
 		Play.Landscape();
 		Play.Keys(35, 34, 17, 16);
 		Play.Keys(42);
-		Play.Keys(9, 44, 1, 13, 5, 40);
-		Assert.Contains("-1.5", Play.Screen());
+		Play.Keys(9, 44, 1, 13, 3, 40);
+		Assert.Contains("-1.3", Play.Screen());
 		Play.Keys(41);
-		string screen = _WaitForPoints("(-1.50, 2.25)");
-		Assert.Contains("(-1.50, 2.25)", screen);
-		Assert.Contains("1.50;2.25", screen);
+		string screen = _WaitForPoints("(-1.30, 1.69)");
+		Assert.Contains("(-1.30, 1.69)", screen);
+		Assert.Contains("1.30;1.69", screen);
 		Assert.True(_Graph().IsBigPoints());
 		Play.Keys(43);
 		Assert.Contains("[Button_17]", Play.Screen());
