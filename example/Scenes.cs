@@ -41,6 +41,5 @@ public static class Scenes
 		GameObject cube = new GameObject("Cube", typeof(CubeCotroller));
 		cube.AddComponent<AutoScaling>().factor = 1024f;
 		new GameObject("FpsCounter", typeof(FpsCounter));
-		new GameObject("Main Camera", typeof(Camera));
 	}
 }
