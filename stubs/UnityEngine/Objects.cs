@@ -67,8 +67,6 @@ namespace UnityEngine
 		internal readonly List<Component> _components = new List<Component>();
 		bool _active = true;
 
-		public GameObject(string name) : this(name, new Type[0]) { }
-
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
@@ -79,7 +77,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return GetComponent<Transform>(); } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return _active; } }
 
 		public bool activeInHierarchy
