@@ -165,14 +165,9 @@ namespace pumpkin.utils
 				if (i >= 0) continue;
 				Rect? r = _OnScreen(d, screen);
 				if (r != null)
-					return new Vector2(r.Value.center().x * cam.stageScale.x, r.Value.center().y * cam.stageScale.y);
+					return new Vector2((r.Value.x + r.Value.width / 2) * cam.stageScale.x, (r.Value.y + r.Value.height / 2) * cam.stageScale.y);
 			}
 			return null;
-		}
-
-		static Vector2 center(this Rect r)
-		{
-			return new Vector2(r.x + r.width / 2, r.y + r.height / 2);
 		}
 
 		static bool _Named(DisplayObject d, string name)
