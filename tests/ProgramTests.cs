@@ -250,8 +250,11 @@ public class ProgramTests
 		Play.Start("Main");
 		Play.Do("swipe 400 0", "wait 0.5");
 		Assert.Contains("[Button_30]", Play.Screen());
-		Play.Do("swipe 400 0", "wait 0.5");
+		Play.Do("swipe 400 0", "wait 0.5", "tap line0/line", "wait 0.5", "tap line0/sub0", "wait 0.5");
+		Assert.Contains("[Page_geometria_0]", Play.Screen());
+		Play.Do("key Escape", "wait 0.5");
 		Assert.Contains("Geometry", Play.Screen());
+		Assert.DoesNotContain("[Page_geometria_0]", Play.Screen());
 		Play.Do("key Escape", "wait 0.5", "key Escape", "wait 0.5");
 		Assert.Contains("[Button_17]", Play.Screen());
 		Play.Do("swipe -400 0", "wait 0.5");
