@@ -96,25 +96,12 @@ public static class Commands
 		string text = string.Empty;
 		if (UnityEngine.Object.FindObjectOfType(typeof(MovieClipOverlayCameraBehaviour)) != null)
 		{
-			DisplayObject root = MovieClipOverlayCameraBehaviour.instance.stage;
-			if (name != null) root = _FindObject(root, name);
+			DisplayObject root = name == null ? MovieClipOverlayCameraBehaviour.instance.stage : ScreenPrint.Named(name);
 			text = root == null ? "No object " + name + "\n" : ScreenPrint.Print(root);
 		}
 		foreach (string control in EngineDriver.guiLastFrame)
 			text += control + "\n";
 		return text;
-	}
-
-	static DisplayObject _FindObject(DisplayObject d, string name)
-	{
-		if (d.name == name || d.symbolName == name) return d;
-		DisplayObjectContainer c = d as DisplayObjectContainer;
-		for (int i = 0; c != null && i < c.numChildren; i++)
-		{
-			DisplayObject found = _FindObject(c.getChildAt(i), name);
-			if (found != null) return found;
-		}
-		return null;
 	}
 
 	static Vector2? _Find(string name)

@@ -69,7 +69,7 @@ namespace UnityEngine
 
 	public class AssetBundle : Object
 	{
-		public byte[] bytes { get; internal set; }
+		internal byte[] bytes;
 	}
 
 	public class WWW : IDisposable

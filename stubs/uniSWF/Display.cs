@@ -23,7 +23,7 @@ namespace pumpkin.display
 		/// <summary>The blank rectangle a placeholder symbol gives this object, in its own coordinates.</summary>
 		internal Rect? content;
 		/// <summary>The placeholder symbol this object was built from, or null.</summary>
-		public string symbolName { get; internal set; }
+		internal string symbolName;
 
 		public DisplayObjectContainer parent { get; internal set; }
 

@@ -54,18 +54,13 @@ namespace pumpkin.swf
 
 		public Stage stage { get { return _stage; } }
 
-		/// <summary>A point of the screen (origin top-left) in stage coordinates.</summary>
-		public Vector2 ScreenToStage(Vector2 screen)
-		{
-			return new Vector2(screen.x / stageScale.x, screen.y / stageScale.y);
-		}
-
 		void Update()
 		{
 			_Advance(_stage);
 			foreach (Touch t in Input.touches)
 			{
-				DisplayObject hit = HitTest(_stage, ScreenToStage(new Vector2(t.position.x, Screen.height - t.position.y)));
+				Vector2 onStage = new Vector2(t.position.x / stageScale.x, (Screen.height - t.position.y) / stageScale.y);
+				DisplayObject hit = _HitTest(_stage, onStage);
 				DisplayObject pressed;
 				_pressed.TryGetValue(t.fingerId, out pressed);
 				switch (t.phase)
@@ -105,7 +100,7 @@ namespace pumpkin.swf
 		}
 
 		/// <summary>The topmost visible object under a point given in the object's parent coordinates.</summary>
-		public static DisplayObject HitTest(DisplayObject d, Vector2 p)
+		static DisplayObject _HitTest(DisplayObject d, Vector2 p)
 		{
 			if (!d.visible) return null;
 			p = new Vector2((p.x - d.x) / d.scaleX, (p.y - d.y) / d.scaleY);
@@ -116,7 +111,7 @@ namespace pumpkin.swf
 			{
 				for (int i = c.numChildren - 1; i >= 0; i--)
 				{
-					DisplayObject hit = HitTest(c.getChildAt(i), p);
+					DisplayObject hit = _HitTest(c.getChildAt(i), p);
 					if (hit != null) return hit;
 				}
 				return d.content != null && d.content.Value.Contains(p) ? d : null;

@@ -170,6 +170,14 @@ namespace pumpkin.utils
 			return null;
 		}
 
+		/// <summary>The first object of the stage, shown or not, with that instance or symbol name.</summary>
+		public static DisplayObject Named(string name)
+		{
+			foreach (DisplayObject d in _All(MovieClipOverlayCameraBehaviour.instance.stage))
+				if (_Named(d, name)) return d;
+			return null;
+		}
+
 		static bool _Named(DisplayObject d, string name)
 		{
 			return d.name == name || d.symbolName == name;
