@@ -21,7 +21,7 @@ using UnityEngine;
 
 namespace pumpkin.utils
 {
-	public static class SwfLibrary
+	internal static class SwfLibrary
 	{
 		static readonly Dictionary<string, XmlElement> _files = new Dictionary<string, XmlElement>();
 
