@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Threading;
 using pumpkin.display;
 using pumpkin.swf;
 using pumpkin.utils;
@@ -13,15 +12,14 @@ public static class Commands
 {
 	static readonly CultureInfo _inv = CultureInfo.InvariantCulture;
 
-	/// <summary>Runs the commands one after another, a frame for each step; in real time at 60 frames a second.</summary>
-	public static void Play(IEnumerable<string> lines, bool realTime)
+	/// <summary>Runs the commands one after another, a frame for each step, as fast as the frames run.</summary>
+	public static void Play(IEnumerable<string> lines)
 	{
 		foreach (string line in lines)
 		{
 			foreach (object step in Run(line))
 			{
 				EngineDriver.Frame();
-				if (realTime) Thread.Sleep(16);
 				if (EngineDriver.quit) return;
 			}
 		}

@@ -31,7 +31,7 @@ static class Play
 
 	public static void Do(params string[] commands)
 	{
-		Commands.Play(commands, false);
+		Commands.Play(commands);
 	}
 
 	public static void Keys(params int[] keys)
