@@ -383,7 +383,8 @@ public class AudioSystem : MonoBehaviour
 			Track track = _tracks[i];
 			if(track.IsDestroyAndUpdate())
 			{
-				_FreeOrDestroyAudioSource(track.audioSource, isSpawnMode);
+				if(track.audioSource != null)
+					_FreeOrDestroyAudioSource(track.audioSource, isSpawnMode);
 				_tracks.RemoveAt(i--);
 				track.audioSource = null;
 				Stop(track);

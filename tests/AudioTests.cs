@@ -144,6 +144,11 @@ public class AudioTests
 		Assert.True(loop.isPlay);
 		sound.StopAll();
 		Assert.True(loop.isStop);
+		sound.Play(_Clip("a", 1), AudioOption.SFX | AudioOption.LIMIT);
+		sound.Play(_Clip("b", 1), AudioOption.SFX | AudioOption.LIMIT);
+		_Wait(2);
+		Assert.Equal(0, sound.limitCount);
+		Assert.Empty(sound.GetTracks());
 	}
 
 	[Fact]
