@@ -387,8 +387,10 @@ public class MainScreen : PageGUI
 	protected void _GraphIfNeedClear()
 	{
 		string text = (!string.IsNullOrEmpty(this._rowString)) ? this._rowString : this._rowStringLast;
-		if (this._threadCalc.calc != text)
+		Calculator.CalcOption opt = this._isRad ? Calculator.CalcOption.RAD : Calculator.CalcOption.DEG;
+		if (this._threadCalc.calc != text || this._threadCalc.opt != opt)
 		{
+			this._threadCalc.opt = opt;
 			this._threadCalc.calc = text;
 			this._GraphClear();
 			_tlinesHistory = null;

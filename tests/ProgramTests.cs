@@ -223,6 +223,21 @@ public class ProgramTests
 	}
 
 	[Fact]
+	public void GraphPoint_FollowsTheAngleUnit()
+	{
+		Play.Landscape();
+		Play.Keys(28, 30, 35, 29, 17, 16);
+		Play.Keys(42);
+		Play.Keys(3, 0, 41);
+		Assert.Contains("30.00;0.50", _WaitForPoints("(30.00, 0.50)"));
+		Play.Keys(43);
+		Play.Keys(28, 16);
+		Play.Keys(42);
+		Play.Keys(44, 6, 0, 41);
+		Assert.Contains("60.00; - 0.30", _WaitForPoints("(60.00, -0.30)"));
+	}
+
+	[Fact]
 	public void Help_OpensHeadingsSlidesToAPageAndOpensTheMarket()
 	{
 		Play.Landscape();
