@@ -1009,6 +1009,7 @@ public class MainScreen : PageGUI
 		else if (type == 28)
 		{
 			elementGUI = this.Add<ButtonRagDegGUI>(movieClip);
+			(elementGUI as ButtonRagDegGUI).state = this._isRad ? 0 : 1;
 			(elementGUI as ButtonRagDegGUI).click += this._Button_Click_Rad_Deg_Event;
 		}
 		else

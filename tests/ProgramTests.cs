@@ -66,6 +66,8 @@ public class ProgramTests
 		Assert.Contains("DEG", Play.Screen());
 		Play.Keys(30, 3, 0, 29, 17);
 		Assert.Contains("=0.5", Play.Screen());
+		Play.Do("size 768 1024", "wait 0.5", "size 1024 768", "wait 0.5");
+		Assert.Contains("DEG", Play.Screen());
 	}
 
 	static string _Row()
