@@ -1,4 +1,4 @@
-// The start's typed commands (tap, hold, swipe, key, size, wait, show, quit): each sets the touches
+// The start's typed commands (tap, hold, swipe, pinch, key, size, wait, show, quit): each sets the touches
 // and keys of the frames it needs, as a person at the device would, and show writes the screen.
 using System;
 using System.Collections.Generic;
@@ -49,16 +49,14 @@ public static class Commands
 				break;
 			case "swipe":
 				Vector2 from = new Vector2(Screen.width / 2, Screen.height / 2);
-				Vector2 delta = new Vector2(_F(w[1]), _F(w[2]));
-				EngineDriver.SetTouch(0, _Unity(from), TouchPhase.Began);
-				yield return null;
-				for (int i = 1; i <= 10; i++)
-				{
-					EngineDriver.SetTouch(0, _Unity(from + delta * (i / 10f)), TouchPhase.Moved);
-					yield return null;
-				}
-				EngineDriver.SetTouch(0, _Unity(from + delta), TouchPhase.Ended);
-				yield return null;
+				foreach (object step in _Drag(new[] { from }, new[] { new Vector2(_F(w[1]), _F(w[2])) }))
+					yield return step;
+				break;
+			case "pinch":
+				Vector2 centre = new Vector2(Screen.width / 2, Screen.height / 2), half = new Vector2(_F(w[1]) / 2, 0);
+				Vector2[] fingers = { centre - new Vector2(50, 0), centre + new Vector2(50, 0) };
+				foreach (object step in _Drag(fingers, new[] { half * -1f, half }))
+					yield return step;
 				break;
 			case "key":
 				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1]);
@@ -85,6 +83,18 @@ public static class Commands
 			default:
 				Console.WriteLine("Unknown command: " + line);
 				break;
+		}
+	}
+
+	/// <summary>A drag of one finger a start point (ids 0, 1, ...), each by its delta, over 10 frames.</summary>
+	static IEnumerable<object> _Drag(Vector2[] from, Vector2[] delta)
+	{
+		for (int i = 0; i <= 11; i++)
+		{
+			TouchPhase phase = i == 0 ? TouchPhase.Began : i == 11 ? TouchPhase.Ended : TouchPhase.Moved;
+			for (int f = 0; f < from.Length; f++)
+				EngineDriver.SetTouch(f, _Unity(from[f] + delta[f] * (Mathf.Min(i, 10) / 10f)), phase);
+			yield return null;
 		}
 	}
 
