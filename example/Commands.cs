@@ -86,7 +86,7 @@ public static class Commands
 		}
 	}
 
-	/// <summary>A drag of one finger a start point (ids 0, 1, ...), each by its delta, over 10 frames.</summary>
+	/// <summary>One finger for each start point (ids 0, 1, ...) drags by its delta over 10 frames, then lifts.</summary>
 	static IEnumerable<object> _Drag(Vector2[] from, Vector2[] delta)
 	{
 		for (int i = 0; i <= 11; i++)
