@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public static class Calculator
 {
@@ -49,9 +50,9 @@ public static class Calculator
         }
         if (num % 1M == 0M)
         {
-            return num.ToString("0");
+            return num.ToString("0", CultureInfo.InvariantCulture);
         }
-        return num.ToString("0.0000").TrimEnd(new char[]
+        return num.ToString("0.0000", CultureInfo.InvariantCulture).TrimEnd(new char[]
         {
             '0'
         });
@@ -69,6 +70,13 @@ public static class Calculator
             if (Calculator._IsMathSMinus(c2) && i > 0 && (Calculator._IsMathS(str[i - 1]) || Calculator._IsbktStart(str[i - 1]) || Calculator._IsbktCenter(str[i - 1]) || Calculator._IsEmpty(str[i - 1])))
             {
                 text += c2;
+                if (!Calculator._IsNumber(c))
+                {
+                    // A sign before a bracket, a function or X negates the operand that follows.
+                    list.Add(text);
+                    list2.Add(6);
+                    text = string.Empty;
+                }
             }
             else
             {
@@ -141,6 +149,7 @@ public static class Calculator
             }
         }
         List<Calculator.SymDetail> list3 = new List<Calculator.SymDetail>();
+        int negative = -1;
         for (int j = 0; j < list.Count; j++)
         {
             if (string.IsNullOrEmpty(list[j]))
@@ -155,7 +164,7 @@ public static class Calculator
                     list[j] = list[j].Substring(0, 28);
                 }
                 decimal num5;
-                if (decimal.TryParse(list[j], out num5))
+                if (decimal.TryParse(list[j], NumberStyles.Number, CultureInfo.InvariantCulture, out num5))
                 {
                     list3.Add(new Calculator.SymDetail
                     {
@@ -205,7 +214,7 @@ public static class Calculator
                                 throw new Exception("Break fun sqrt2");
                             }
                             Calculator.Fraction fraction2 = Calculator._Do(list[j + 1], opt, x);
-                            Calculator.Fraction item2 = new Calculator.Fraction(Math.Pow((double)fraction2.ToNumberD(), 0.3333333333333333));
+                            Calculator.Fraction item2 = new Calculator.Fraction(Math.Cbrt((double)fraction2.ToNumberD()));
                             j++;
                             list3.Add(new Calculator.SymDetail
                             {
@@ -412,11 +421,19 @@ public static class Calculator
                         list3.Add(new Calculator.SymDetail
                         {
                             sym = 'N',
-                            number = fraction5 / fraction6 + new Calculator.Fraction(decimal.Parse(str4))
+                            number = fraction5 / fraction6 * (str4[0] == '-' ? -1M : 1M) + new Calculator.Fraction(decimal.Parse(str4, NumberStyles.Number, CultureInfo.InvariantCulture))
                         });
                     }
                 }
                 break;
+            case 6:
+                negative = list3.Count;
+                break;
+            }
+            if (negative >= 0 && negative < list3.Count)
+            {
+                list3[negative].number = list3[negative].number * -1M;
+                negative = -1;
             }
         }
         int num12 = 0;
@@ -774,9 +791,9 @@ public static class Calculator
         {
             if (num % 1M == 0M)
             {
-                return num.ToString("0");
+                return num.ToString("0", CultureInfo.InvariantCulture);
             }
-            return num.ToString("0.0000").TrimEnd(new char[]
+            return num.ToString("0.0000", CultureInfo.InvariantCulture).TrimEnd(new char[]
             {
                 '0'
             });

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using pumpkin.display;
 using pumpkin.events;
@@ -1288,7 +1289,7 @@ public class MainScreen : PageGUI
 
 		case 41:
 			decimal item;
-			if (decimal.TryParse(this._textLabel.text, out item))
+			if (decimal.TryParse(this._textLabel.text, NumberStyles.Number, CultureInfo.InvariantCulture, out item))
 			{
 				List<decimal> list = new List<decimal>();
 				list.Add(item);
@@ -1881,7 +1882,7 @@ public class MainScreen : PageGUI
 					{
 						return true;
 					}
-					if (str[end - 3] == '~' && str[end - 2] == 'l' && str[end - 1] == 'n')
+					if (str[end - 3] == '1' && str[end - 2] == 'l' && str[end - 1] == 'n')
 					{
 						return true;
 					}
@@ -2203,6 +2204,7 @@ public class MainScreen : PageGUI
 				if (num3 == 0)
 				{
 					end = k;
+					break;
 				}
 			}
 			num3 = 1;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -222,6 +223,20 @@ public class ProgramTests
 		Assert.True(_Graph().IsBigPoints());
 		Play.Keys(43);
 		Assert.Contains("[Button_17]", Play.Screen());
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Play.Keys(16);
+			Play.Keys(42);
+			Play.Keys(2, 13, 5, 41);
+			_WaitForPoints("(2,50, 6,25)");
+			Assert.Equal(2.5f, _Graph().GetBigPoints().x);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
