@@ -64,8 +64,8 @@ public static class FontManager
             textFormat.align = label.textFormat.align;
             textFormat.color = label.textFormat.color;
             label.textFormat = textFormat;
-            label.text = Localization.Get(key);
         }
+        label.text = Localization.Get(key);
     }
 
     private static T _Clone<T>(T obj) where T : new() {

@@ -249,13 +249,13 @@ public class GUIManager : MonoBehaviourExtension
 			_pages[_state].OnFocus();
 	}
 
-	void _ChangePage()
+	void _ChangePage(string last)
 	{
 		if(!string.IsNullOrEmpty(_state))
 			_pages[_state].OnActivePage();
 		
-		if(!string.IsNullOrEmpty(_stateTemp))
-			_pages[_stateTemp].OnDectivePage();
+		if(!string.IsNullOrEmpty(last))
+			_pages[last].OnDectivePage();
 	}
 
 	public static void AddPage(PageGUI gui)
@@ -311,8 +311,9 @@ public class GUIManager : MonoBehaviourExtension
 		{
 			if(_state != value)
 			{
+				string last = _state;
 				_state = value;
-				_ChangePage();
+				_ChangePage(last);
 			}
 		}
 	}

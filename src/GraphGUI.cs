@@ -187,6 +187,8 @@ public class GraphGUI : ElementGUI
 				_scale = value;
 				_isNeedBackCreate = true;
 				_Scale(_scale);
+				_SetScaleGridLevel();
+				_OptVisible();
 			}
 		}
 	}
@@ -819,6 +821,7 @@ public class GraphGUI : ElementGUI
 			if (_scale9GUI.rect != value)
 			{
 				_scale9GUI.rect = value;
+				_isNeedBackCreate = true;
 				_Resize(value);
 			}
 		}

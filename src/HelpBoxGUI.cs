@@ -79,6 +79,7 @@ public class HelpBoxGUI : ElementGUI {
 					mc3.alpha = 0;
 					mc3.visible = false;
 					var label = mc3.getChildByName<TextField>("label");
+					label.userData = label.y;
 					label.alpha = 0.7f;
 					FontManager.Set(label, string.Format("head_{0}_line_{1}", a, b), 30);
 				}
@@ -221,7 +222,7 @@ public class HelpBoxGUI : ElementGUI {
 					var width = _scrollGUI.rect.width - arrow.width - 69;
 					var scale = Mathf.Clamp01(width / max);
 					
-					label.y += label.height * (1 - scale) / 2 + 2;
+					label.y = (float)label.userData + label.height / label.scaleY * (1 - scale) / 2 + 2;
 					label.scaleX = scale;
 					label.scaleY = label.scaleX;
 					
@@ -246,7 +247,7 @@ public class HelpBoxGUI : ElementGUI {
 
 	void _Resize(DisplayObject mc, float width) {
 		if (mc != null) {
-			mc.scaleX = width / mc.width;
+			mc.scaleX *= width / mc.width;
 		}
 	}
 	

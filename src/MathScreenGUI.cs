@@ -244,9 +244,7 @@ public class MathScreenGUI : ElementGUI {
 	public void AddTextLine(DSymbol[] symbols) {
 		var rd = new RowDetail();
 		_rows.Add(rd);
-		if (symbols.Length > 0) {
-			SetTextLine(_rows.Count - 1, symbols);
-		}
+		SetTextLine(_rows.Count - 1, symbols);
 		scroll = _ClampScroll(scroll);
 	}
 

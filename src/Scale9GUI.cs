@@ -41,11 +41,12 @@ public class Scale9GUI : ElementGUI {
         for(int indexX = 0; indexX < 3; ++indexX) {
             for(int indexY = 0; indexY < 3; ++indexY) {
                 MovieClip part = mc.getChildByName<MovieClip>("Part_" + indexX + "_" + indexY);
-                MovieClip mc2 = part.getChildAt<MovieClip>(0);
-                mc2.scaleX = 0.5f;
-                mc2.scaleY = 0.5f;
-                if(part != null)
+                if(part != null) {
+                    MovieClip mc2 = part.getChildAt<MovieClip>(0);
+                    mc2.scaleX = 0.5f;
+                    mc2.scaleY = 0.5f;
                     _parts.Add(new PartDetail(part, new Vector2(part.width, part.height)));
+                }
             }
         }
         _arrows[0] = _GetArrow("UpArrow");
@@ -59,7 +60,8 @@ public class Scale9GUI : ElementGUI {
     }
 
     public void SetArrow(int index, bool val) {
-        _arrows[index].mc.visible = val;
+        if(_arrows[index] != null)
+            _arrows[index].mc.visible = val;
     }
 
     protected PartDetail _GetArrow(string name) {
@@ -80,9 +82,9 @@ public class Scale9GUI : ElementGUI {
 
         Vector2 posScaleMidle = new Vector2(rect.width - _parts[0].size.x - _parts[2].size.x, rect.height - _parts[0].size.y - _parts[6].size.y);
         // Stretch factor for edges and centre: the space left between the corners divided by the
-        // centre clip's current size; clamping at zero stops a negative scale when the rect is
+        // centre clip's own size; clamping at zero stops a negative scale when the rect is
         // smaller than the corners.
-        Vector2 scaleMidle = new Vector2(Mathf.Clamp(posScaleMidle.x / _parts[4].mc.width, 0, Mathf.Infinity), Mathf.Clamp(posScaleMidle.y / _parts[4].mc.height, 0, Mathf.Infinity));
+        Vector2 scaleMidle = new Vector2(Mathf.Clamp(posScaleMidle.x / _parts[4].size.x, 0, Mathf.Infinity), Mathf.Clamp(posScaleMidle.y / _parts[4].size.y, 0, Mathf.Infinity));
 
         _parts[0].mc.x = rect.x;
         _parts[0].mc.y = rect.y;
@@ -116,15 +118,24 @@ public class Scale9GUI : ElementGUI {
         // Arrow scale follows the smaller side: a 200 by 300 rect with scaleArrow 1 gives 2, and
         // the arrows' insets from the edges grow by the same factor.
         float scale = Mathf.Min(rect.width, rect.height) / 100 * scaleArrow;
-        _arrows[0].mc.x = rect.x + rect.width / 2;
-        _arrows[0].mc.y = rect.y + (_arrows[0].mc.height / 2 + 4) * scale;
-        _arrows[1].mc.x = rect.x + rect.width / 2;
-        _arrows[1].mc.y = rect.y + rect.height - (_arrows[1].mc.height / 2 + 6) * scale;
-        _arrows[2].mc.x = rect.x + (_arrows[2].mc.width / 2 + 4) * scale;
-        _arrows[2].mc.y = rect.y + rect.height / 2;
-        _arrows[3].mc.x = rect.x + rect.width - (_arrows[3].mc.width / 2 + 4) * scale;
-        _arrows[3].mc.y = rect.y + rect.height / 2;
+        if(_arrows[0] != null) {
+            _arrows[0].mc.x = rect.x + rect.width / 2;
+            _arrows[0].mc.y = rect.y + (_arrows[0].size.y / 2 + 4) * scale;
+        }
+        if(_arrows[1] != null) {
+            _arrows[1].mc.x = rect.x + rect.width / 2;
+            _arrows[1].mc.y = rect.y + rect.height - (_arrows[1].size.y / 2 + 6) * scale;
+        }
+        if(_arrows[2] != null) {
+            _arrows[2].mc.x = rect.x + (_arrows[2].size.x / 2 + 4) * scale;
+            _arrows[2].mc.y = rect.y + rect.height / 2;
+        }
+        if(_arrows[3] != null) {
+            _arrows[3].mc.x = rect.x + rect.width - (_arrows[3].size.x / 2 + 4) * scale;
+            _arrows[3].mc.y = rect.y + rect.height / 2;
+        }
         for(int i = 0; i < _arrows.Length; ++i) {
+            if(_arrows[i] == null) continue;
             _arrows[i].mc.scaleX = scale;
             _arrows[i].mc.scaleY = scale;
         }

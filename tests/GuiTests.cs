@@ -73,6 +73,10 @@ public class GuiTests
 		Assert.Equal(new Vector2(1024 - 74 - 10, 384 + 10), new Vector2(mc.x, mc.y));
 		main.SetSnap(mc, PageGUI.Side.LEFT | PageGUI.Side.DOWN, 0);
 		Assert.Equal(new Vector2(74, 768 - 53.5f), new Vector2(mc.x, mc.y));
+		ProbePage probe = Reference.gui.gameObject.AddComponent<ProbePage>();
+		Reference.gui.state = "ProbePage";
+		Reference.gui.state = "MainScreen";
+		Assert.Equal(new[] { "active", "dective" }, probe.calls);
 	}
 
 	[Fact]
@@ -148,9 +152,20 @@ public class GuiTests
 		panel.SetArrow(0, true);
 		Assert.True(up.visible);
 		Assert.Equal(110f, up.x);
+		panel.rect = new Rect(10, 20, 300, 200);
+		panel.rect = new Rect(10, 20, 200, 100);
+		Assert.Equal(180f, back.getChildByName<MovieClip>("Part_1_1").width, 3);
+		Assert.Equal(31.5f, up.y, 3);
 		panel.isMinLimit = true;
 		panel.rect = new Rect(0, 0, 5, 5);
 		Assert.Equal(new Rect(0, 0, 20, 20), panel.rect);
+		MovieClip bare = main.CreateMC("MainScreen.swf", "Screen_0").getChildByName<MovieClip>("back");
+		foreach (string arrow in new[] { "UpArrow", "DownArrow", "LeftArrow", "RightArrow" })
+			bare.removeChild(bare.getChildByName<MovieClip>(arrow));
+		Scale9GUI plain = new Scale9GUI(bare, main.root);
+		plain.rect = new Rect(10, 20, 200, 100);
+		plain.SetArrow(0, true);
+		Assert.Equal(180f, bare.getChildByName<MovieClip>("Part_1_1").width, 3);
 	}
 
 	[Fact]
@@ -203,4 +218,13 @@ public class GuiTests
 		Play.Do("tap 150 100");
 		Assert.Equal(new[] { "label label", "unit 1", "unit 0" }, events);
 	}
+}
+
+/// <summary>A page that records when GUIManager activates and deactivates it.</summary>
+public class ProbePage : PageGUI
+{
+	public List<string> calls = new List<string>();
+
+	public override void OnActivePage() { calls.Add("active"); }
+	public override void OnDectivePage() { calls.Add("dective"); }
 }

@@ -2,6 +2,9 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using pumpkin.display;
+using pumpkin.text;
+using pumpkin.utils;
 using UnityEngine;
 using Xunit;
 
@@ -209,6 +212,21 @@ public class ProgramTests
 	}
 
 	[Fact]
+	public void Graph_AZoomShowsThePointsItBringsIntoView()
+	{
+		Play.Landscape();
+		GraphGUI graph = _Graph();
+		graph.scale = 120;
+		graph.AddPoint(new Vector2(8, 0), graph.nlayer, false);
+		MovieClip point = graph.GetPoint(graph.nlayer)[0].mc;
+		graph.targetScroll += new Vector2(0, 150);
+		Play.Do("wait 1");
+		Assert.False(point.visible);
+		graph.scale = 40;
+		Assert.True(point.visible);
+	}
+
+	[Fact]
 	public void GraphPoint_TheEntryAddsTheOrangePointAndTheHistory()
 	{
 		Play.Landscape();
@@ -272,6 +290,18 @@ public class ProgramTests
 		Assert.DoesNotContain("[Page_geometria_2]", Play.Screen());
 		Play.Do("tap line0/line", "wait 0.5");
 		Assert.DoesNotContain("Plane figures", Play.Screen());
+		ScrollGUI scroll = Play.Element<ScrollGUI>("ScreenHelp");
+		MovieClip line0 = (MovieClip)ScreenPrint.Named("line0");
+		MovieClip bar = line0.getChildByName<MovieClip>("line").getChildByName<MovieClip>("scale0");
+		TextField label = line0.getChildByName<MovieClip>("sub0").getChildByName<TextField>("label");
+		float y = label.y;
+		Rect rect = scroll.rect;
+		scroll.rect = new Rect(rect.x, rect.y, rect.width / 2, rect.height);
+		Play.Do("wait 0.1");
+		scroll.rect = rect;
+		Play.Do("wait 0.1");
+		Assert.Equal(rect.width, bar.width, 3);
+		Assert.Equal(y, label.y, 3);
 		string log = Play.Log(() => Play.Do("tap line2/line"));
 		Assert.Contains("OpenURL market://details?id=com.synotecdev", log);
 	}
@@ -312,6 +342,11 @@ public class ProgramTests
 		Assert.Equal(scale, _Graph().scale);
 		Play.Keys(43);
 		Assert.Contains("=Y( X )", Play.Screen());
+		MathScreenGUI calc = Play.Element<MathScreenGUI>("ScreenCalc");
+		int lines = calc.TextLineCount();
+		calc.AddTextLine(string.Empty);
+		calc.SetTextLineAll(calc.GetTextLineAll());
+		Assert.Equal(lines + 1, calc.TextLineCount());
 	}
 
 	[Fact]
