@@ -210,7 +210,8 @@ public class AudioSystem : MonoBehaviour
 		for(int i=0;i<_tracks.Count;i++)
 		{
 			Stop(_tracks[i]);
-			_FreeOrDestroyAudioSource(_tracks[i].audioSource, isSpawnMode);
+			if(_tracks[i].audioSource != null)
+				_FreeOrDestroyAudioSource(_tracks[i].audioSource, isSpawnMode);
 			_tracks[i].audioSource = null;
 		}
 	}

@@ -242,7 +242,7 @@ public static class ClassExtension
 	
 	public static Vector3 DeltaDpiPosition(this Touch @this)
 	{
-		return (Vector3)(Screen.dpi == 0 ? @this.deltaPosition : @this.deltaPosition * Screen.dpi);
+		return (Vector3)(Screen.dpi == 0 ? @this.deltaPosition : @this.deltaPosition / Screen.dpi);
 	}
 
 	public static Vector3 ZeroZ(this Vector3 @this)

@@ -300,9 +300,11 @@ public class Helpers
         Debug.Log("--file://" + filePath);
         yield return www;
 
-        // Logs null when the load succeeded.
+        // Logs null when the load succeeded; a failed load leaves the texture as it was.
         Debug.Log(www.error);
-        www.LoadImageIntoTexture(texture);
+        if (www.error == null)
+            www.LoadImageIntoTexture(texture);
+        www.Dispose();
     }
 
 
@@ -315,7 +317,6 @@ public class Helpers
         // it.
         yield return new WaitForEndOfFrame();
         Texture2D screenshot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
-        UnityEngine.Object.Destroy(screenshot);
 
         screenshot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0, false);
 
@@ -343,7 +344,6 @@ public class Helpers
         // Created with mipmaps; only level 0 is written, and Apply rebuilds the other levels from
         // it.
         Texture2D result = new Texture2D(targetWidth, targetHeight, source.format, true);
-        UnityEngine.Object.Destroy(result);
         Color[] rpixels = result.GetPixels(0);
 
         for (int index = 0; index < rpixels.Length; ++index)

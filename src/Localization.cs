@@ -158,8 +158,7 @@ public static class Localization {
 	/// </summary>
 	/// <returns>The get.</returns>
 	public static string Get(string id){ 
-		// Reads the active language directly, so SetActiveLanguage must have found a language
-		// first.
+		// Reads the active language directly; with none set, every id gives an empty string.
 		return _Get(_activeLocalization, id);
 	}
 
@@ -234,6 +233,7 @@ public static class Localization {
 
 	public static void UnloadAll(){
 		_loc.Clear();
+		_activeLocalization = _basicLocalization = null;
 	}
 
 	public static string basicLanguageName{
@@ -320,7 +320,7 @@ public static class Localization {
 
 			XmlAttribute attr;
 			var isInit = false;
-			li.name = node.Name;
+			li.name = li.name ?? node.Name;
 
 			var fields = _GetXMLProperty(li);
 			
@@ -336,9 +336,8 @@ public static class Localization {
 						throw new Exception("Probably you are trying to set the attributes for one localization in different files. Language: " + node.Name);
 					isInit = true;
 
-					// Example: basic="true" splits into {"true"} and the field's converter turns
-					// that into the bool true.
-					_SetValueField(li, fields[i], _GetPrepareString(attr.Value));
+					// Example: basic="true" gives the bool true through the field's converter.
+					_SetValueField(li, fields[i], attr.Value);
 				}
 			}
 
@@ -397,8 +396,9 @@ public static class Localization {
 		return stf.ToArray();
 	}
 
-	private static void _SetValueField(object obj, FieldInfo field, string[] strToFill){
+	private static void _SetValueField(object obj, FieldInfo field, string value){
 		if(field.FieldType.IsArray){// if it array setting array
+			string[] strToFill = _GetPrepareString(value);
 			Type typeElemArray = field.FieldType.GetElementType();
 			// Each piece is converted by the element type's TypeConverter, giving one array
 			// element per piece.
@@ -417,8 +417,8 @@ public static class Localization {
 			var converter = TypeDescriptor.GetConverter(field.FieldType);
 
 			if(converter != null){
-				// Non-array fields take only the first piece of the split value.
-				field.SetValue(obj, converter.ConvertFromString( strToFill[0] ));
+				// Non-array fields take the whole value, trimmed, so a phrase keeps its commas.
+				field.SetValue(obj, converter.ConvertFromString( value.Trim() ));
 			}
 		}
 	}
@@ -436,7 +436,7 @@ public static class Localization {
 					var attr = childNode.Attributes[fields[i].Name];
 					
 					if(attr != null){
-						_SetValueField(pi, fields[i], _GetPrepareString(attr.Value));
+						_SetValueField(pi, fields[i], attr.Value);
 					}
 				}
 
@@ -525,7 +525,8 @@ public static class Localization {
 		return _Get(loc, id, new object[] {string.Empty});
 	}
 
-	private static PhraseInfo _GetPhraseInfo(LanguageInfo loc, string id){
+	private static PhraseInfo _GetPhraseInfo(LanguageInfo loc, string id, List<LanguageInfo> asked = null){
+		if (loc == null) return null;
 		PhraseInfo phraseInfo;
 		// Example: RU with alt="UA" that lacks a key asks UA, and UA may in turn fall back to the
 		// basic language.
@@ -533,17 +534,19 @@ public static class Localization {
 			return phraseInfo;
 		}else{
 			LanguageInfo li;
+			if (asked == null) asked = new List<LanguageInfo>();
+			asked.Add(loc);
 			                       
-			if( !string.IsNullOrEmpty(loc.alt) && _TryGetLanguageInfo(loc.alt, out li) ) {
+			if( !string.IsNullOrEmpty(loc.alt) && _TryGetLanguageInfo(loc.alt, out li) && !asked.Contains(li) ) {
 				// Once the alt language is found its result is returned as is, so this language's
-				// own basic fallback is not tried.
-				return _GetPhraseInfo(li, id);
+				// own basic fallback is not tried; an alt already asked on this lookup is skipped.
+				return _GetPhraseInfo(li, id, asked);
 			} 
 
 			// Skipped for strict languages and for the basic language itself, which keeps the
 			// basic language from recursing into itself.
 			if( !loc.strict && _basicLocalization != null && !loc.basic ) {
-				return _GetPhraseInfo(_basicLocalization, id);
+				return _GetPhraseInfo(_basicLocalization, id, asked);
 			} 
 		}
 		

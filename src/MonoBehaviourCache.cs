@@ -98,7 +98,7 @@ public class MonoBehaviourCache : MonoBehaviourSplit
     {
         Type tpe = typeof(T);
         for (int i = 0; i < _componentCache.Count; i++) {
-            if (_componentCache[i].GetType() == tpe) {
+            if (tpe.IsInstanceOfType(_componentCache[i])) {
                 return (T)_componentCache[i];
             }
         }

@@ -58,7 +58,7 @@ public class MonoBehaviourTime : MonoBehaviourCache
     {
         for (int i = 0; i < _timers.Count; i++) {
             Delegate d = _timers[i].callback;
-            if (d.Method == callback.Method) {
+            if (d == callback) {
                 _timers.RemoveAt(i);
                 return;
             }
@@ -78,12 +78,14 @@ public class MonoBehaviourTime : MonoBehaviourCache
         for (int i = 0; i < _timers.Count; i++) {
             if (_timers[i].time < 0) {
                 object obj = _timers[i].callback;
+                object userData = _timers[i].userData;
+                // Taken out before the call, which may break other timers or all of them.
+                _timers.RemoveAt(i--);
                 if (obj is Action) {
                     ((Action)obj)();
                 } else {
-                    ((Action<object>)obj)(_timers[i].userData);
+                    ((Action<object>)obj)(userData);
                 }
-                _timers.RemoveAt(i--);
             } else {
                 _timers[i].time -= _timers[i].useTimeScale ? Time.deltaTime : deltaTime;
             }

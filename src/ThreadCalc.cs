@@ -56,6 +56,8 @@ public class ThreadCalc
                     if (_tasks.Count > 0) {
                         task    = _tasks.Dequeue();
                         _isTask = true;
+                    } else {
+                        continue;
                     }
                 }
             } else {
@@ -107,6 +109,7 @@ public class ThreadCalc
     {
         _isAbort = true;
         _waitHandle.Set();
+        _thread.Join();
         _waitHandle.Close();
     }
     

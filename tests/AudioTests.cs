@@ -143,6 +143,7 @@ public class AudioTests
 		Assert.Equal(0, loop.nTrack);
 		Assert.True(loop.isPlay);
 		sound.StopAll();
+		sound.StopAll();
 		Assert.True(loop.isStop);
 		sound.Play(_Clip("a", 1), AudioOption.SFX | AudioOption.LIMIT);
 		sound.Play(_Clip("b", 1), AudioOption.SFX | AudioOption.LIMIT);

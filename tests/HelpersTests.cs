@@ -155,6 +155,8 @@ public class HelpersTests
 		Assert.Equal(1f, p[3].r);
 		Assert.Equal(0.5f, p[4 * 2].g, 3);
 		Assert.Null(Helpers.ScaleTexture(null, 4, 4));
+		EngineDriver.Frame();
+		Assert.True(shot != null && scaled != null, "the caller's textures outlive the frame");
 	}
 
 	/// <summary>An 8-bit RGBA PNG file of the given pixels.</summary>

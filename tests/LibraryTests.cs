@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -24,6 +26,8 @@ public class LocalizationTests : IDisposable
 		Assert.Equal("Bonjour ", Localization.Get("hello"));
 		Assert.Equal("Privet ", Localization.Get("Russian", "hello"));
 		Assert.Equal(string.Empty, Localization.Get("missing"));
+		Assert.Equal("un, deux", Localization.Get("list"));
+		Assert.Equal(string.Empty, Localization.Get("Klingon", "hello"));
 	}
 
 	[Fact]
@@ -142,6 +146,10 @@ public class MonoBehaviourTests
 		Assert.Equal(new[] { "awake", "start", "update", "update" }, probe.calls);
 		Assert.Same(probe.GetComponent<Transform>(), probe.GetComponent<Transform>());
 		Assert.Same(probe.transform, probe.gameObject.transform);
+		Assert.Same(probe, probe.GetComponent<MonoBehaviour>());
+		probe.GetComponent<MonoBehaviour>();
+		FieldInfo cache = typeof(MonoBehaviourCache).GetField("_componentCache", BindingFlags.NonPublic | BindingFlags.Instance);
+		Assert.Equal(2, ((IList)cache.GetValue(probe)).Count);
 	}
 
 	[Fact]
@@ -168,6 +176,12 @@ public class MonoBehaviourTests
 		probe.BreakLateCall();
 		EngineDriver.Frames(20);
 		Assert.Equal(3, fired.Count);
+		Action first = () => fired.Add("first");
+		probe.LateCall(1f, first);
+		probe.LateCall(0.1f, () => probe.BreakLateCall(first));
+		probe.LateCall(0.3f, () => fired.Add("third"));
+		EngineDriver.Frames(70);
+		Assert.Equal(new[] { "gap", "broken", "data 3", "third" }, fired);
 	}
 
 	[Fact]
@@ -183,6 +197,7 @@ public class MonoBehaviourTests
 		EngineDriver.SetTouch(1, new Vector2(520, 50), TouchPhase.Ended);
 		EngineDriver.Frame();
 		Assert.Equal(new Vector2(10, -5), probe.moved.Value.deltaPosition);
+		Assert.Equal(new Vector3(10 / Screen.dpi, -5 / Screen.dpi, 0), probe.moved.Value.DeltaDpiPosition());
 		Assert.True(probe.IsTouch(0));
 		EngineDriver.SetTouch(0, new Vector2(60, 45), TouchPhase.Ended);
 		EngineDriver.Frame();
