@@ -19,12 +19,12 @@ public static class Calculator
         return str.IndexOf('X') != -1;
     }
 
-    public static string[] Do(string str, Calculator.CalcOption opt, decimal x) {
-        Calculator.Fraction fraction = Calculator._Do(str, opt, x).ToNorm();
+    public static string[] Do(string str, CalcOption opt, decimal x) {
+        Fraction fraction = _Do(str, opt, x).ToNorm();
         if (!fraction.isUnit() && fraction.isTen())
         {
             return new string[] {
-                Calculator._NumberTrim(fraction.ToNumber())
+                _NumberTrim(fraction.ToNumber())
             };
         }
         if (fraction.isUnit())
@@ -35,12 +35,12 @@ public static class Calculator
         }
         return new string[] {
             fraction.ToString(),
-            Calculator._NumberTrim(fraction.ToNumber())
+            _NumberTrim(fraction.ToNumber())
         };
     }
 
-    public static decimal DoNum(string str, Calculator.CalcOption opt, decimal x) {
-        return Calculator._Do(str, opt, x).ToNumber();
+    public static decimal DoNum(string str, CalcOption opt, decimal x) {
+        return _Do(str, opt, x).ToNumber();
     }
 
     private static string _NumberTrim(decimal num) {
@@ -58,297 +58,291 @@ public static class Calculator
         });
     }
 
-    private static Calculator.Fraction _Do(string str, Calculator.CalcOption opt, decimal x) {
-        List<string> list = new List<string>();
-        List<int> list2 = new List<int>();
+    private static Fraction _Do(string str, CalcOption opt, decimal x) {
+        List<string> tokens = new List<string>();
+        List<int> kinds = new List<int>();
         str = " " + str + " ";
-        string text = string.Empty;
+        string token = string.Empty;
         for (int i = 0; i < str.Length - 1; i++)
         {
-            char c = str[i + 1];
-            char c2 = str[i];
-            if (Calculator._IsMathSMinus(c2) && i > 0 && (Calculator._IsMathS(str[i - 1]) || Calculator._IsbktStart(str[i - 1]) || Calculator._IsbktCenter(str[i - 1]) || Calculator._IsEmpty(str[i - 1])))
+            char next = str[i + 1];
+            char ch = str[i];
+            if (_IsMathSMinus(ch) && i > 0 && (_IsMathS(str[i - 1]) || _IsbktStart(str[i - 1]) || _IsbktCenter(str[i - 1]) || _IsEmpty(str[i - 1])))
             {
-                text += c2;
-                if (!Calculator._IsNumber(c))
+                token += ch;
+                if (!_IsNumber(next))
                 {
                     // A sign before a bracket, a function or X negates the operand that follows.
-                    list.Add(text);
-                    list2.Add(6);
-                    text = string.Empty;
+                    tokens.Add(token);
+                    kinds.Add(6);
+                    token = string.Empty;
                 }
             }
             else
             {
-                if (Calculator._IsNumber(c2))
+                if (_IsNumber(ch))
                 {
-                    text += c2;
-                    if (!Calculator._IsNumber(c))
+                    token += ch;
+                    if (!_IsNumber(next))
                     {
-                        list.Add(text);
-                        list2.Add(0);
-                        text = string.Empty;
+                        tokens.Add(token);
+                        kinds.Add(0);
+                        token = string.Empty;
                     }
                 }
                 else
                 {
-                    if (Calculator._IsbktStart(c2))
+                    if (_IsbktStart(ch))
                     {
-                        if (Calculator._IsbktFraction(c2))
+                        if (_IsbktFraction(ch))
                         {
-                            if (list2.Count > 0 && list2[list2.Count - 1] == 0)
+                            if (kinds.Count > 0 && kinds[kinds.Count - 1] == 0)
                             {
-                                list2[list2.Count - 1] = 4;
-                                int num = Calculator._FindEndbkt(str, i);
-                                list[list2.Count - 1] += str.Substring(i, num - i + 1);
-                                i = num;
+                                kinds[kinds.Count - 1] = 4;
+                                int end = _FindEndbkt(str, i);
+                                tokens[kinds.Count - 1] += str.Substring(i, end - i + 1);
+                                i = end;
                             }
                             else
                             {
-                                int num2 = Calculator._FindEndbkt(str, i);
-                                list.Add(str.Substring(i, num2 - i + 1));
-                                list2.Add(4);
-                                i = num2;
+                                int end = _FindEndbkt(str, i);
+                                tokens.Add(str.Substring(i, end - i + 1));
+                                kinds.Add(4);
+                                i = end;
                             }
                         }
                         else
                         {
-                            if (Calculator._IsbktFun(c2))
+                            if (_IsbktFun(ch))
                             {
-                                int num3 = Calculator._FindEndbkt(str, i);
-                                list.Add(str.Substring(i, num3 - i + 1));
-                                list2.Add(5);
-                                i = num3;
+                                int end = _FindEndbkt(str, i);
+                                tokens.Add(str.Substring(i, end - i + 1));
+                                kinds.Add(5);
+                                i = end;
                             }
                             else
                             {
-                                int num4 = Calculator._FindEndbkt(str, i);
-                                list.Add(str.Substring(i, num4 - i + 1));
-                                list2.Add(1);
-                                i = num4;
+                                int end = _FindEndbkt(str, i);
+                                tokens.Add(str.Substring(i, end - i + 1));
+                                kinds.Add(1);
+                                i = end;
                             }
                         }
                     }
                     else
                     {
-                        if (Calculator._IsMathS(c2))
+                        if (_IsMathS(ch))
                         {
-                            list.Add(c2.ToString());
-                            list2.Add(2);
+                            tokens.Add(ch.ToString());
+                            kinds.Add(2);
                         }
                         else
                         {
-                            if (Calculator._IsX(c2))
+                            if (_IsX(ch))
                             {
-                                list.Add(c2.ToString());
-                                list2.Add(3);
+                                tokens.Add(ch.ToString());
+                                kinds.Add(3);
                             }
                         }
                     }
                 }
             }
         }
-        List<Calculator.SymDetail> list3 = new List<Calculator.SymDetail>();
+        List<SymDetail> symbols = new List<SymDetail>();
         int negative = -1;
-        for (int j = 0; j < list.Count; j++)
+        for (int j = 0; j < tokens.Count; j++)
         {
-            if (string.IsNullOrEmpty(list[j]))
+            if (string.IsNullOrEmpty(tokens[j]))
             {
                 continue;
             }
-            switch (list2[j])
+            switch (kinds[j])
             {
             case 0:
-                if (list[j].Length > 28)
+                if (tokens[j].Length > 28)
                 {
-                    list[j] = list[j].Substring(0, 28);
+                    tokens[j] = tokens[j].Substring(0, 28);
                 }
-                decimal num5;
-                if (decimal.TryParse(list[j], NumberStyles.Number, CultureInfo.InvariantCulture, out num5))
+                decimal parsed;
+                if (decimal.TryParse(tokens[j], NumberStyles.Number, CultureInfo.InvariantCulture, out parsed))
                 {
-                    list3.Add(new Calculator.SymDetail
+                    symbols.Add(new SymDetail
                     {
                         sym = 'N',
-                        number = new Calculator.Fraction(num5)
+                        number = new Fraction(parsed)
                     });
                 }
                 break;
             case 1:
-                if (list[j] != null && list[j].Length > 1 && list[j][0] == '{' && list[j][1] == 'U')
+                if (tokens[j] != null && tokens[j].Length > 1 && tokens[j][0] == '{' && tokens[j][1] == 'U')
                 {
-                    if (list3.Count <= 0)
+                    if (symbols.Count <= 0)
                     {
                         throw new Exception("Break pow");
                     }
-                    if (list3[list3.Count - 1].sym != 'N')
+                    if (symbols[symbols.Count - 1].sym != 'N')
                     {
                         throw new Exception("Break pow");
                     }
-                    Calculator.Fraction op = Calculator._Do(Calculator._Trim(list[j]), opt, x);
-                    Calculator.Fraction op2 = list3[list3.Count - 1].number;
-                    list3[list3.Count - 1].number = Calculator._Pow(op2, op);
+                    Fraction exponent = _Do(_Trim(tokens[j]), opt, x);
+                    Fraction powerBase = symbols[symbols.Count - 1].number;
+                    symbols[symbols.Count - 1].number = _Pow(powerBase, exponent);
                 }
                 else
                 {
-                    if (list[j] != null && list[j].Length > 1 && list[j][0] == '{' && list[j][1] == '&')
+                    if (tokens[j] != null && tokens[j].Length > 1 && tokens[j][0] == '{' && tokens[j][1] == '&')
                     {
-                        if (j >= list.Count - 1)
+                        if (j >= tokens.Count - 1)
                         {
                             throw new Exception("Break fun sqrt2");
                         }
-                        Calculator.Fraction fraction = Calculator._Do(list[j + 1], opt, x);
-                        Calculator.Fraction item = new Calculator.Fraction(Math.Sqrt((double)fraction.ToNumberD()));
+                        Fraction operand = _Do(tokens[j + 1], opt, x);
+                        Fraction root = new Fraction(Math.Sqrt(operand.ToNumberD()));
                         j++;
-                        list3.Add(new Calculator.SymDetail
+                        symbols.Add(new SymDetail
                         {
                             sym = 'N',
-                            number = item
+                            number = root
                         });
                     }
                     else
                     {
-                        if (list[j] != null && list[j].Length > 3 && list[j][0] == '{' && list[j][1] == '{' && list[j][2] == 'U' && list[j][3] == '3')
+                        if (tokens[j] != null && tokens[j].Length > 3 && tokens[j][0] == '{' && tokens[j][1] == '{' && tokens[j][2] == 'U' && tokens[j][3] == '3')
                         {
-                            if (j >= list.Count - 1)
+                            if (j >= tokens.Count - 1)
                             {
                                 throw new Exception("Break fun sqrt2");
                             }
-                            Calculator.Fraction fraction2 = Calculator._Do(list[j + 1], opt, x);
-                            Calculator.Fraction item2 = new Calculator.Fraction(Math.Cbrt((double)fraction2.ToNumberD()));
+                            Fraction operand = _Do(tokens[j + 1], opt, x);
+                            Fraction root = new Fraction(Math.Cbrt(operand.ToNumberD()));
                             j++;
-                            list3.Add(new Calculator.SymDetail
+                            symbols.Add(new SymDetail
                             {
                                 sym = 'N',
-                                number = item2
+                                number = root
                             });
                         }
                         else
                         {
-                            Calculator.Fraction item3 = Calculator._Do(Calculator._Trim(list[j]), opt, x);
-                            list3.Add(new Calculator.SymDetail
+                            Fraction inner = _Do(_Trim(tokens[j]), opt, x);
+                            symbols.Add(new SymDetail
                             {
                                 sym = 'N',
-                                number = item3
+                                number = inner
                             });
                         }
                     }
                 }
                 break;
             case 5:
-                switch (list[j])
+                switch (tokens[j])
                 {
                     case "~1pi~":
-                        list3.Add(new Calculator.SymDetail
+                        symbols.Add(new SymDetail
                         {
                             sym = 'N',
-                            number = new Calculator.Fraction(Math.PI)
+                            number = new Fraction(Math.PI)
                         });
                         break;
                     case "~1e ~":
-                        list3.Add(new Calculator.SymDetail
+                        symbols.Add(new SymDetail
                         {
                             sym = 'N',
-                            number = new Calculator.Fraction(Math.E)
+                            number = new Fraction(Math.E)
                         });
                         break;
                     case "~1sin~":
                         {
-                            if (j >= list.Count - 1)
+                            if (j >= tokens.Count - 1)
                             {
                                 throw new Exception("Break fun sin");
                             }
-                            int num6 = Calculator._FindExceptPow(list, j + 1);
-                            string text2 = list[num6];
-                            Calculator.Fraction op3 = Calculator._Do(text2, opt, x);
-                            op3 = new Calculator.Fraction(Calculator._IfNeedDegToRad(op3.ToNumber(), opt));
-                            list[num6] = string.Empty;
-                            list3.Add(new Calculator.SymDetail
+                            int argIndex = _FindExceptPow(tokens, j + 1);
+                            Fraction angle = _Do(tokens[argIndex], opt, x);
+                            angle = new Fraction(_IfNeedDegToRad(angle.ToNumber(), opt));
+                            tokens[argIndex] = string.Empty;
+                            symbols.Add(new SymDetail
                             {
                                 sym = 'N',
-                                number = new Calculator.Fraction(Calculator._DecZeroRound(Math.Sin((double)op3.ToNumberD())))
+                                number = new Fraction(_DecZeroRound(Math.Sin(angle.ToNumberD())))
                             });
                             break;
                         }
                     case "~1cos~":
                         {
-                            if (j >= list.Count - 1)
+                            if (j >= tokens.Count - 1)
                             {
                                 throw new Exception("Break fun cos");
                             }
-                            int num7 = Calculator._FindExceptPow(list, j + 1);
-                            string text3 = list[num7];
-                            Calculator.Fraction op4 = Calculator._Do(text3, opt, x);
-                            op4 = new Calculator.Fraction(Calculator._IfNeedDegToRad(op4.ToNumber(), opt));
-                            list[num7] = string.Empty;
-                            list3.Add(new Calculator.SymDetail
+                            int argIndex = _FindExceptPow(tokens, j + 1);
+                            Fraction angle = _Do(tokens[argIndex], opt, x);
+                            angle = new Fraction(_IfNeedDegToRad(angle.ToNumber(), opt));
+                            tokens[argIndex] = string.Empty;
+                            symbols.Add(new SymDetail
                             {
                                 sym = 'N',
-                                number = new Calculator.Fraction(Calculator._DecZeroRound(Math.Cos((double)op4.ToNumberD())))
+                                number = new Fraction(_DecZeroRound(Math.Cos(angle.ToNumberD())))
                             });
                             break;
                         }
                     case "~1tan~":
                         {
-                            if (j >= list.Count - 1)
+                            if (j >= tokens.Count - 1)
                             {
                                 throw new Exception("Break fun tan");
                             }
-                            int num8 = Calculator._FindExceptPow(list, j + 1);
-                            string text4 = list[num8];
-                            Calculator.Fraction op5 = Calculator._Do(text4, opt, x);
-                            op5 = new Calculator.Fraction(Calculator._IfNeedDegToRad(op5.ToNumber(), opt));
-                            list[num8] = string.Empty;
-                            list3.Add(new Calculator.SymDetail
+                            int argIndex = _FindExceptPow(tokens, j + 1);
+                            Fraction angle = _Do(tokens[argIndex], opt, x);
+                            angle = new Fraction(_IfNeedDegToRad(angle.ToNumber(), opt));
+                            tokens[argIndex] = string.Empty;
+                            symbols.Add(new SymDetail
                             {
                                 sym = 'N',
-                                number = new Calculator.Fraction(Calculator._DecZeroRound(Math.Tan((double)op5.ToNumberD())))
+                                number = new Fraction(_DecZeroRound(Math.Tan(angle.ToNumberD())))
                             });
                             break;
                         }
                     case "~1ln~":
                         {
-                            if (j >= list.Count - 1)
+                            if (j >= tokens.Count - 1)
                             {
                                 throw new Exception("Break fun ln");
                             }
-                            int num9 = Calculator._FindExceptPow(list, j + 1);
-                            string text5 = list[num9];
-                            Calculator.Fraction op6 = Calculator._Do(text5, opt, x);
-                            Calculator.Fraction item4 = new Calculator.Fraction(Math.Log((double)op6.ToNumber(), 2.718281828459045));
-                            list[num9] = string.Empty;
-                            list3.Add(new Calculator.SymDetail
+                            int argIndex = _FindExceptPow(tokens, j + 1);
+                            Fraction operand = _Do(tokens[argIndex], opt, x);
+                            Fraction result = new Fraction(Math.Log((double)operand.ToNumber(), Math.E));
+                            tokens[argIndex] = string.Empty;
+                            symbols.Add(new SymDetail
                             {
                                 sym = 'N',
-                                number = item4
+                                number = result
                             });
                             break;
                         }
                     case "~0!~":
                         {
-                            if (list3.Count <= 0 || list3[list3.Count - 1].sym != 'N')
+                            if (symbols.Count <= 0 || symbols[symbols.Count - 1].sym != 'N')
                             {
                                 throw new Exception("Break fun n!");
                             }
-                            long n = (long)list3[list3.Count - 1].number.ToNumber();
-                            list3[list3.Count - 1].number = new Calculator.Fraction(Calculator._Factorial(n));
+                            long n = (long)symbols[symbols.Count - 1].number.ToNumber();
+                            symbols[symbols.Count - 1].number = new Fraction(_Factorial(n));
                             break;
                         }
                     case "~1log~":
                         {
-                            if (j >= list.Count - 2)
+                            if (j >= tokens.Count - 2)
                             {
                                 throw new Exception("Break fun log");
                             }
-                            string str2 = list[j + 1];
-                            string str3 = list[j + 2];
-                            Calculator.Fraction fraction3 = Calculator._Do(str2, opt, x);
-                            Calculator.Fraction fraction4 = Calculator._Do(str3, opt, x);
-                            Calculator.Fraction item5 = new Calculator.Fraction(Math.Log(fraction4.ToNumberD(), fraction3.ToNumberD()));
+                            Fraction logBase = _Do(tokens[j + 1], opt, x);
+                            Fraction argument = _Do(tokens[j + 2], opt, x);
+                            Fraction result = new Fraction(Math.Log(argument.ToNumberD(), logBase.ToNumberD()));
                             j += 2;
-                            list3.Add(new Calculator.SymDetail
+                            symbols.Add(new SymDetail
                             {
                                 sym = 'N',
-                                number = item5
+                                number = result
                             });
                             break;
                         }
@@ -356,147 +350,147 @@ public static class Calculator
                 break;
             case 2:
                 {
-                    Func<Calculator.Fraction, Calculator.Fraction, Calculator.Fraction> func = null;
+                    Func<Fraction, Fraction, Fraction> func = null;
                     int prio = 0;
-                    switch (list[j])
+                    switch (tokens[j])
                     {
                         case "*":
                         case "×":
-                            func += new Func<Calculator.Fraction, Calculator.Fraction, Calculator.Fraction>(Calculator._OpMul);
+                            func = _OpMul;
                             prio = 0;
                             break;
                         case "/":
                         case ":":
-                            func += new Func<Calculator.Fraction, Calculator.Fraction, Calculator.Fraction>(Calculator._OpDiv);
+                            func = _OpDiv;
                             prio = 0;
                             break;
                         case "+":
-                            func += new Func<Calculator.Fraction, Calculator.Fraction, Calculator.Fraction>(Calculator._OpPlus);
+                            func = _OpPlus;
                             prio = 1;
                             break;
                         case "-":
-                            func += new Func<Calculator.Fraction, Calculator.Fraction, Calculator.Fraction>(Calculator._OpMinus);
+                            func = _OpMinus;
                             prio = 1;
                             break;
                         case "%":
-                            func += new Func<Calculator.Fraction, Calculator.Fraction, Calculator.Fraction>(Calculator._OpPer);
+                            func = _OpPer;
                             prio = 2;
                             break;
                     }
-                    list3.Add(new Calculator.SymDetail
+                    symbols.Add(new SymDetail
                     {
                         sym = 'O',
-                        operation = (func),
+                        operation = func,
                         prio = prio
                     });
                 }
                 break;
             case 3:
-                list3.Add(new Calculator.SymDetail
+                symbols.Add(new SymDetail
                 {
                     sym = 'N',
-                    number = new Calculator.Fraction(x)
+                    number = new Fraction(x)
                 });
                 break;
             case 4:
                 {
-                    int num10 = list[j].IndexOf('[');
-                    string str4 = list[j].Substring(0, num10);
-                    string str5 = list[j].Substring(num10, list[j].Length - num10);
-                    int num11 = Calculator._FindCenterFraction(str5);
-                    string str6 = str5.Substring(1, num11 - 1);
-                    string str7 = str5.Substring(num11 + 1, str5.Length - num11 - 2);
-                    Calculator.Fraction fraction5 = Calculator._Do(str6, opt, x);
-                    Calculator.Fraction fraction6 = Calculator._Do(str7, opt, x);
-                    if (string.IsNullOrEmpty(str4))
+                    int bracket = tokens[j].IndexOf('[');
+                    string whole = tokens[j].Substring(0, bracket);
+                    string fractionText = tokens[j].Substring(bracket, tokens[j].Length - bracket);
+                    int center = _FindCenterFraction(fractionText);
+                    string upText = fractionText.Substring(1, center - 1);
+                    string downText = fractionText.Substring(center + 1, fractionText.Length - center - 2);
+                    Fraction up = _Do(upText, opt, x);
+                    Fraction down = _Do(downText, opt, x);
+                    if (string.IsNullOrEmpty(whole))
                     {
-                        list3.Add(new Calculator.SymDetail
+                        symbols.Add(new SymDetail
                         {
                             sym = 'N',
-                            number = fraction5 / fraction6
+                            number = up / down
                         });
                     }
                     else
                     {
-                        list3.Add(new Calculator.SymDetail
+                        symbols.Add(new SymDetail
                         {
                             sym = 'N',
-                            number = fraction5 / fraction6 * (str4[0] == '-' ? -1M : 1M) + new Calculator.Fraction(decimal.Parse(str4, NumberStyles.Number, CultureInfo.InvariantCulture))
+                            number = up / down * (whole[0] == '-' ? -1M : 1M) + new Fraction(decimal.Parse(whole, NumberStyles.Number, CultureInfo.InvariantCulture))
                         });
                     }
                 }
                 break;
             case 6:
-                negative = list3.Count;
+                negative = symbols.Count;
                 break;
             }
-            if (negative >= 0 && negative < list3.Count)
+            if (negative >= 0 && negative < symbols.Count)
             {
-                list3[negative].number = list3[negative].number * -1M;
+                symbols[negative].number = symbols[negative].number * -1M;
                 negative = -1;
             }
         }
-        int num12 = 0;
-        int num13 = 0;
-        while (list3.Count > 1 && ++num12 < 100)
+        int passes = 0;
+        int level = 0;
+        while (symbols.Count > 1 && ++passes < 100)
         {
-            for (int k = 0; k < list3.Count; k++)
+            for (int k = 0; k < symbols.Count; k++)
             {
-                if (list3[k].sym == 'O' && num13 == list3[k].prio && k > 0 && k < list3.Count - 1)
+                if (symbols[k].sym == 'O' && level == symbols[k].prio && k > 0 && k < symbols.Count - 1)
                 {
-                    Calculator.Fraction value = list3[k].operation(list3[k - 1].number, list3[k + 1].number);
-                    list3.RemoveRange(k - 1, 3);
-                    list3.Insert(k - 1, new Calculator.SymDetail
+                    Fraction value = symbols[k].operation(symbols[k - 1].number, symbols[k + 1].number);
+                    symbols.RemoveRange(k - 1, 3);
+                    symbols.Insert(k - 1, new SymDetail
                     {
                         sym = 'N',
                         number = value
                     });
                     break;
                 }
-                if (k == list3.Count - 1)
+                if (k == symbols.Count - 1)
                 {
-                    num13++;
+                    level++;
                 }
-                if (num13 > 2)
+                if (level > 2)
                 {
                     break;
                 }
             }
         }
-        if (list3.Count > 1)
+        if (symbols.Count > 1)
         {
             throw new ArgumentException("Break expression");
         }
-        return list3[0].number;
+        return symbols[0].number;
     }
 
     public static decimal _Factorial(decimal n)
 	{
-		decimal num = 1M;
+		decimal result = 1M;
 		for (long i = 1L; i <= n; i += 1L)
 		{
-			num *= i;
+			result *= i;
 		}
-		return num;
+		return result;
 	}
 
-    private static decimal _IfNeedDegToRad(decimal angle, Calculator.CalcOption opt)
+    private static decimal _IfNeedDegToRad(decimal angle, CalcOption opt)
     {
-        if ((opt & Calculator.CalcOption.DEG) == Calculator.CalcOption.DEG)
+        if ((opt & CalcOption.DEG) == CalcOption.DEG)
         {
-            angle = Calculator._DegToRad(angle);
+            angle = _DegToRad(angle);
         }
         return angle;
     }
 
     private static decimal _DegToRad(decimal angle)
     {
-        return (decimal)(3.141592653589793 * (double)angle / 180.0);
+        return (decimal)(Math.PI * (double)angle / 180.0);
     }
 
     private static decimal _DecZeroRound(double num)
     {
-        return Calculator._DecZeroRound((decimal)num);
+        return _DecZeroRound((decimal)num);
     }
 
     private static decimal _DecZeroRound(decimal num)
@@ -524,18 +518,18 @@ public static class Calculator
     }
 
     private static int _FindCenterFraction(string str) {
-        int num = 0;
+        int depth = 0;
         for (int i = 0; i < str.Length; i++)
         {
             if (str[i] == '[')
             {
-                num++;
+                depth++;
             }
             if (str[i] == ']')
             {
-                num--;
+                depth--;
             }
-            if (num == 1 && str[i] == '|')
+            if (depth == 1 && str[i] == '|')
             {
                 return i;
             }
@@ -545,38 +539,38 @@ public static class Calculator
 
     private static int _FindEndbkt(string str, int start)
     {
-        int[] array = new int[4];
+        int[] depth = new int[4];
         for (int i = start; i < str.Length; i++)
         {
             if (str[i] == '{')
             {
-                array[0]++;
+                depth[0]++;
             }
             if (str[i] == '}')
             {
-                array[0]--;
+                depth[0]--;
             }
             if (str[i] == '[')
             {
-                array[1]++;
+                depth[1]++;
             }
             if (str[i] == ']')
             {
-                array[1]--;
+                depth[1]--;
             }
             if (str[i] == '(')
             {
-                array[2]++;
+                depth[2]++;
             }
             if (str[i] == ')')
             {
-                array[2]--;
+                depth[2]--;
             }
             if (str[i] == '~')
             {
-                array[3] = ((array[3] == 0) ? 1 : 0);
+                depth[3] = ((depth[3] == 0) ? 1 : 0);
             }
-            if (array[0] == 0 && array[1] == 0 && array[2] == 0 && array[3] == 0)
+            if (depth[0] == 0 && depth[1] == 0 && depth[2] == 0 && depth[3] == 0)
             {
                 return i;
             }
@@ -584,32 +578,32 @@ public static class Calculator
         throw new BktException("Break bkt");
     }
 
-    private static Calculator.Fraction _OpPlus(Calculator.Fraction op1, Calculator.Fraction op2)
+    private static Fraction _OpPlus(Fraction op1, Fraction op2)
     {
         return op1 + op2;
     }
 
-    private static Calculator.Fraction _OpMinus(Calculator.Fraction op1, Calculator.Fraction op2)
+    private static Fraction _OpMinus(Fraction op1, Fraction op2)
     {
         return op1 - op2;
     }
 
-    private static Calculator.Fraction _OpMul(Calculator.Fraction op1, Calculator.Fraction op2)
+    private static Fraction _OpMul(Fraction op1, Fraction op2)
     {
         return op1 * op2;
     }
 
-    private static Calculator.Fraction _OpDiv(Calculator.Fraction op1, Calculator.Fraction op2)
+    private static Fraction _OpDiv(Fraction op1, Fraction op2)
     {
         return op1 / op2;
     }
 
-    private static Calculator.Fraction _Pow(Calculator.Fraction op1, Calculator.Fraction op2)
+    private static Fraction _Pow(Fraction op1, Fraction op2)
     {
-        return new Calculator.Fraction(Math.Pow((double)op1.ToNumberD(), (double)op2.ToNumberD()));
+        return new Fraction(Math.Pow(op1.ToNumberD(), op2.ToNumberD()));
     }
 
-    private static Calculator.Fraction _OpPer(Calculator.Fraction op1, Calculator.Fraction op2)
+    private static Fraction _OpPer(Fraction op1, Fraction op2)
     {
         return op2 / 100M * op1;
     }
@@ -620,7 +614,7 @@ public static class Calculator
         {
             if (str[0] == '~')
             {
-                if (Calculator._IsNumber(str[1]))
+                if (_IsNumber(str[1]))
                 {
                     return str.Substring(2, str.Length - 3);
                 }
@@ -705,7 +699,7 @@ public static class Calculator
         public Fraction(double num) : this((decimal)num) { }
         public Fraction(long num) : this((decimal)num) { }
 
-        private static decimal[] _naturalNumber = new decimal[]{
+        private static decimal[] _primes = new decimal[]{
             2M,
             3M,
             5M,
@@ -749,19 +743,19 @@ public static class Calculator
             return Math.Round(this.down).ToString().Length > 4 || Math.Round(this.up).ToString().Length > 4;
         }
 
-        public Calculator.Fraction ToNorm()
+        public Fraction ToNorm()
         {
-            return I_RoundFraction(Calculator.Fraction.I_ToIntFraction(this));
+            return I_RoundFraction(Fraction.I_ToIntFraction(this));
         }
 
-        public Calculator.Fraction ToIntFraction()
+        public Fraction ToIntFraction()
         {
-            return Calculator.Fraction.I_ToIntFraction(this);
+            return Fraction.I_ToIntFraction(this);
         }
 
-        public Calculator.Fraction Round()
+        public Fraction Round()
         {
-            return Calculator.Fraction.I_RoundFraction(this);
+            return Fraction.I_RoundFraction(this);
         }
 
         public bool isUnit()
@@ -771,20 +765,20 @@ public static class Calculator
 
         public override string ToString()
         {
-            long num = (long)Math.Sign(this.up);
-            long num2 = (long)Math.Sign(this.down);
-            decimal num3 = Math.Abs(this.up);
-            decimal num4 = Math.Abs(this.down);
-            long num5 = (long)Math.Floor(num3 / num4);
-            if (num5 > 0L)
+            long upSign = Math.Sign(this.up);
+            long downSign = Math.Sign(this.down);
+            decimal remainder = Math.Abs(this.up);
+            decimal divisor = Math.Abs(this.down);
+            long whole = (long)Math.Floor(remainder / divisor);
+            if (whole > 0L)
             {
-                num3 -= num4 * num5;
+                remainder -= divisor * whole;
             }
-            if (num3 <= 0M)
+            if (remainder <= 0M)
             {
-                return (num5 * (num * num2)).ToString();
+                return (whole * (upSign * downSign)).ToString();
             }
-            return ((num * num2 < 0L) ? "-" : string.Empty) + ((num5 > 0L) ? num5.ToString() : string.Empty) + "[" + Calculator.Fraction.I_NumberTrim(num3) + "|" + Calculator.Fraction.I_NumberTrim(num4) + "]";
+            return ((upSign * downSign < 0L) ? "-" : string.Empty) + ((whole > 0L) ? whole.ToString() : string.Empty) + "[" + Fraction.I_NumberTrim(remainder) + "|" + Fraction.I_NumberTrim(divisor) + "]";
         }
 
         private static string I_NumberTrim(decimal num)
@@ -799,42 +793,42 @@ public static class Calculator
             });
         }
 
-        private static Calculator.Fraction I_RoundFraction(Calculator.Fraction op)
+        private static Fraction I_RoundFraction(Fraction op)
         {
-            bool flag = true;
+            bool reduced = true;
             if (op.up != 0M && op.down != 0M)
             {
-                int num = 0;
-                while (flag && num < 100)
+                int passes = 0;
+                while (reduced && passes < 100)
                 {
-                    num++;
-                    flag = false;
-                    for (int i = 0; i < Calculator.Fraction._naturalNumber.Length; i++)
+                    passes++;
+                    reduced = false;
+                    for (int i = 0; i < Fraction._primes.Length; i++)
                     {
-                        if (op.up % Calculator.Fraction._naturalNumber[i] == 0M && op.down % Calculator.Fraction._naturalNumber[i] == 0M)
+                        if (op.up % Fraction._primes[i] == 0M && op.down % Fraction._primes[i] == 0M)
                         {
-                            op.up /= Calculator.Fraction._naturalNumber[i];
-                            op.down /= Calculator.Fraction._naturalNumber[i];
-                            flag = true;
+                            op.up /= Fraction._primes[i];
+                            op.down /= Fraction._primes[i];
+                            reduced = true;
                         }
                     }
                 }
             }
-            return new Calculator.Fraction(op.up, op.down);
+            return new Fraction(op.up, op.down);
         }
 
-        private static Calculator.Fraction I_ToIntFraction(Calculator.Fraction op)
+        private static Fraction I_ToIntFraction(Fraction op)
         {
-            int num = 0;
+            int shifts = 0;
             if (op.up != 0M && op.down != 0M)
             {
-                while (num < 100)
+                while (shifts < 100)
                 {
                     if (op.up % 1M != 0M || op.down % 1M != 0M)
                     {
                         op.up *= 10M;
                         op.down *= 10M;
-                        num++;
+                        shifts++;
                     }
                     else
                     {
@@ -842,41 +836,37 @@ public static class Calculator
                     }
                 }
             }
-            return new Calculator.Fraction(op.up, op.down);
+            return new Fraction(op.up, op.down);
         }
 
-        public static Calculator.Fraction operator /(Calculator.Fraction op1, decimal op2)
+        public static Fraction operator /(Fraction op1, decimal op2)
         {
-            return new Calculator.Fraction(op1.up, op1.down * op2);
+            return new Fraction(op1.up, op1.down * op2);
         }
 
-        public static Calculator.Fraction operator *(Calculator.Fraction op1, decimal op2)
+        public static Fraction operator *(Fraction op1, decimal op2)
         {
-            return new Calculator.Fraction(op1.up * op2, op1.down);
+            return new Fraction(op1.up * op2, op1.down);
         }
 
-        public static Calculator.Fraction operator /(Calculator.Fraction op1, Calculator.Fraction op2)
+        public static Fraction operator /(Fraction op1, Fraction op2)
         {
-            return new Calculator.Fraction(op1.up * op2.down, op1.down * op2.up);
+            return new Fraction(op1.up * op2.down, op1.down * op2.up);
         }
 
-        public static Calculator.Fraction operator *(Calculator.Fraction op1, Calculator.Fraction op2)
+        public static Fraction operator *(Fraction op1, Fraction op2)
         {
-            return new Calculator.Fraction(op1.up * op2.up, op1.down * op2.down);
+            return new Fraction(op1.up * op2.up, op1.down * op2.down);
         }
 
-        public static Calculator.Fraction operator +(Calculator.Fraction op1, Calculator.Fraction op2)
+        public static Fraction operator +(Fraction op1, Fraction op2)
         {
-            decimal num = op1.up * op2.down;
-            decimal num2 = op2.up * op1.down;
-            return new Calculator.Fraction(num + num2, op1.down * op2.down);
+            return new Fraction(op1.up * op2.down + op2.up * op1.down, op1.down * op2.down);
         }
 
-        public static Calculator.Fraction operator -(Calculator.Fraction op1, Calculator.Fraction op2)
+        public static Fraction operator -(Fraction op1, Fraction op2)
         {
-            decimal num = op1.up * op2.down;
-            decimal num2 = op2.up * op1.down;
-            return new Calculator.Fraction(num - num2, op1.down * op2.down);
+            return new Fraction(op1.up * op2.down - op2.up * op1.down, op1.down * op2.down);
         }
 
         public decimal up, down;
@@ -885,8 +875,8 @@ public static class Calculator
     private class SymDetail
     {
         public char sym;
-        public Calculator.Fraction number;
+        public Fraction number;
         public int prio;
-        public Func<Calculator.Fraction, Calculator.Fraction, Calculator.Fraction> operation;
+        public Func<Fraction, Fraction, Fraction> operation;
     }
 }
