@@ -171,7 +171,7 @@ public class MainScreen : PageGUI
 
 	private float _rigthGraphX;
 
-	private List<SortedList<float, MainScreen.PointDetail>> _addPoints = new List<SortedList<float, MainScreen.PointDetail>>();
+	private List<SortedList<float, PointDetail>> _addPoints = new List<SortedList<float, PointDetail>>();
 
 	private bool _gapFrame;
 
@@ -228,7 +228,7 @@ public class MainScreen : PageGUI
 		this._rootHelp = this.CreateMC("Empty");
 		while (6 >= this._addPoints.Count)
 		{
-			this._addPoints.Add(new SortedList<float, MainScreen.PointDetail>());
+			this._addPoints.Add(new SortedList<float, PointDetail>());
 		}
 
 		this.OnUpdate();
@@ -415,7 +415,7 @@ public class MainScreen : PageGUI
 
 	protected void _GraphCalc()
 	{
-		List<decimal> list = new List<decimal>();
+		List<decimal> points = new List<decimal>();
 		if (this._screenGraphGui.scaleGridLevel != this._screenGraphGui_ScaleGrid)
 		{
 			this._screenGraphGui_ScaleGrid = this._screenGraphGui.scaleGridLevel;
@@ -423,67 +423,66 @@ public class MainScreen : PageGUI
 			this._rigthGraphX = 0f;
 		}
 
-		float num = 2f / Mathf.Pow(2f, this._screenGraphGui_ScaleGrid);
+		float step = 2f / Mathf.Pow(2f, this._screenGraphGui_ScaleGrid);
 		Vector2 scroll = this._screenGraphGui.scroll;
-		float num2 = -scroll.x / this._screenGraphGui.scale;
-		float num3 = num2;
+		float left = -scroll.x / this._screenGraphGui.scale;
 		Rect rect = this._screenGraphGui.rect;
-		float num4 = num3 + rect.width / this._screenGraphGui.scale;
-		int num5 = 0;
-		int num6 = 42;
-		float num7 = this._rigthGraphX;
-		while (num7 < num4)
+		float right = left + rect.width / this._screenGraphGui.scale;
+		int count = 0;
+		int countMax = 42;
+		float toRight = this._rigthGraphX;
+		while (toRight < right)
 		{
-			float num8 = Mathf.Ceil(num7 / num) * num;
-			if (++num5 > num6)
+			float key = Mathf.Ceil(toRight / step) * step;
+			if (++count > countMax)
 			{
-				if (num8 > this._rigthGraphX)
+				if (key > this._rigthGraphX)
 				{
-					this._rigthGraphX = num8;
+					this._rigthGraphX = key;
 				}
 				break;
 			}
-			if (!this._addPoints[this._screenGraphGui.nlayer].ContainsKey(num8))
+			if (!this._addPoints[this._screenGraphGui.nlayer].ContainsKey(key))
 			{
-				this._addPoints[this._screenGraphGui.nlayer].Add(num8, new MainScreen.PointDetail
+				this._addPoints[this._screenGraphGui.nlayer].Add(key, new PointDetail
 				{
 					y = float.PositiveInfinity
 				});
-				list.Add((decimal)num8);
+				points.Add((decimal)key);
 			}
-			num7 += num;
+			toRight += step;
 		}
-		float num9 = this._leftGraphX;
-		while (num9 > num2)
+		float toLeft = this._leftGraphX;
+		while (toLeft > left)
 		{
-			float num10 = Mathf.Ceil(num9 / num) * num;
-			if (++num5 > num6)
+			float key = Mathf.Ceil(toLeft / step) * step;
+			if (++count > countMax)
 			{
-				if (num10 < this._leftGraphX)
+				if (key < this._leftGraphX)
 				{
-					this._leftGraphX = num10;
+					this._leftGraphX = key;
 				}
 				break;
 			}
-			if (!this._addPoints[this._screenGraphGui.nlayer].ContainsKey(num10))
+			if (!this._addPoints[this._screenGraphGui.nlayer].ContainsKey(key))
 			{
-				this._addPoints[this._screenGraphGui.nlayer].Add(num10, new MainScreen.PointDetail
+				this._addPoints[this._screenGraphGui.nlayer].Add(key, new PointDetail
 				{
 					y = float.PositiveInfinity
 				});
-				list.Add((decimal)num10);
+				points.Add((decimal)key);
 			}
-			num9 -= num;
+			toLeft -= step;
 		}
-		this._AddPointAndGetResult(list, true, false);
+		this._AddPointAndGetResult(points, true, false);
 	}
 
 	private void _DetalizeGraph()
 	{
-		List<decimal> list = new List<decimal>();
+		List<decimal> points = new List<decimal>();
 		float detalize = 4f / Mathf.Pow(2f, this._screenGraphGui_ScaleGrid);
-		SortedList<float, MainScreen.PointDetail> sortedList = this._addPoints[this._screenGraphGui.nlayer];
-		IList<MainScreen.PointDetail> values = sortedList.Values;
+		SortedList<float, PointDetail> sortedList = this._addPoints[this._screenGraphGui.nlayer];
+		IList<PointDetail> values = sortedList.Values;
 		IList<float> keys = sortedList.Keys;
 		float y = this._screenGraphGui.scroll.y;
 		float scaleLocal = this._screenGraphGui.scale;
@@ -492,25 +491,25 @@ public class MainScreen : PageGUI
 		{
 			float y1 = -values[i].y * scaleLocal + y;
 			float y2 = -values[i + 1].y * scaleLocal + y;
-			bool flag = y1 < height;
-			bool flag2 = y2 < height;
-			bool flag3 = y1 > 0f;
-			bool flag4 = y2 > 0f;
-			if (flag && flag3 || flag2 && flag4 || !flag && !flag4 || !flag2 && !flag3)
+			bool y1AboveBottom = y1 < height;
+			bool y2AboveBottom = y2 < height;
+			bool y1BelowTop = y1 > 0f;
+			bool y2BelowTop = y2 > 0f;
+			if (y1AboveBottom && y1BelowTop || y2AboveBottom && y2BelowTop || !y1AboveBottom && !y2BelowTop || !y2AboveBottom && !y1BelowTop)
 			{
-				MainScreen.PointDetail pointDetail = values[i];
-				MainScreen.PointDetail pointDetail2 = values[i + 1];
+				PointDetail pointDetail = values[i];
+				PointDetail pointDetail2 = values[i + 1];
 				if (pointDetail.isVisual && pointDetail2.isVisual || pointDetail.isError || pointDetail2.isError)
 				{
 					if (Mathf.Abs(pointDetail.y - pointDetail2.y) > detalize)
 					{
-						decimal item = (decimal)(keys[i] + keys[i + 1]) / 2m;
-						list.Add(item);
+						decimal middle = (decimal)(keys[i] + keys[i + 1]) / 2m;
+						points.Add(middle);
 					}
 				}
 			}
 		}
-		this._AddPointAndGetResult(list, false, false);
+		this._AddPointAndGetResult(points, false, false);
 	}
 
 	private void _AddPointAndGetResult(List<decimal> nums, bool isResultCheck = true, bool isBig = false)
@@ -526,7 +525,7 @@ public class MainScreen : PageGUI
 			{
 				if (this._addPoints[resultAndRemove[i].layer].ContainsKey(resultAndRemove[i].pos.x))
 				{
-					MainScreen.PointDetail pointDetail = this._addPoints[resultAndRemove[i].layer][resultAndRemove[i].pos.x];
+					PointDetail pointDetail = this._addPoints[resultAndRemove[i].layer][resultAndRemove[i].pos.x];
 					pointDetail.y = resultAndRemove[i].pos.y;
 					pointDetail.isVisual = true;
 					this._screenGraphGui.AddPoint(resultAndRemove[i].pos, resultAndRemove[i].layer, resultAndRemove[i].isBig);
@@ -554,14 +553,14 @@ public class MainScreen : PageGUI
 				}
 				else
 				{
-					MainScreen.PointDetail item = new MainScreen.PointDetail
+					PointDetail pointDetail = new PointDetail
 					{
 						y = resultAndRemove[i].pos.y,
 						isVisual = true,
 						isBig = resultAndRemove[i].isBig,
 						isError = resultAndRemove[i].isError
 					};
-					this._addPoints[resultAndRemove[i].layer].Add(resultAndRemove[i].pos.x, item);
+					this._addPoints[resultAndRemove[i].layer].Add(resultAndRemove[i].pos.x, pointDetail);
 					this._screenGraphGui.AddPoint(resultAndRemove[i].pos, resultAndRemove[i].layer, resultAndRemove[i].isBig);
 					if (resultAndRemove[i].isBig)
 					{
@@ -671,46 +670,46 @@ public class MainScreen : PageGUI
 
 	protected void _TargetXCalc()
 	{
-		float num = 1E+06f;
+		float minDistance = 1E+06f;
 		for (int i = this._PAGE_MIN; i <= _page_Max; i++)
 		{
-			int num2 = i * Screen.width;
-			float num3 = Mathf.Abs(this._rootKeyboard.x - (float)num2);
-			if (num > num3)
+			int pageX = i * Screen.width;
+			float distance = Mathf.Abs(this._rootKeyboard.x - pageX);
+			if (minDistance > distance)
 			{
-				num = num3;
-				this._targetX = (float)num2;
+				minDistance = distance;
+				this._targetX = pageX;
 			}
 		}
 	}
 
 	protected void _ReInit()
 	{
-		List<DSymbol[]> list = null;
-		Vector2 vector = Vector2.zero;
-		Vector2? vector2 = null;
-		Vector2? vector3 = null;
-		float num = 1f;
+		List<DSymbol[]> lines = null;
+		Vector2 calcScroll = Vector2.zero;
+		Vector2? bigPoint = null;
+		Vector2? graphScroll = null;
+		float graphScale = 1f;
 
 		if (this._screenGraphGui != null)
 		{
-			vector3 = new Vector2?(this._screenGraphGui.targetScroll);
-			num = this._screenGraphGui.scale;
+			graphScroll = this._screenGraphGui.targetScroll;
+			graphScale = this._screenGraphGui.scale;
 			if (this._screenGraphGui.IsBigPoints())
 			{
-				vector2 = new Vector2?(this._screenGraphGui.GetBigPoints());
+				bigPoint = this._screenGraphGui.GetBigPoints();
 			}
 		}
 		if (this._screenCalcGui != null)
 		{
-			list = this._screenCalcGui.GetTextLineAll();
-			vector = this._screenCalcGui.targetScroll;
+			lines = this._screenCalcGui.GetTextLineAll();
+			calcScroll = this._screenCalcGui.targetScroll;
 
 		}
 		if (_screenHistory != null)
 			_tlinesHistory = _screenHistory.GetTextLineAll();
 
-		int num2 = this._targetPage;
+		int page = this._targetPage;
 		this._Clear();
 		this._Init();
 		this._RefreshButton();
@@ -721,36 +720,36 @@ public class MainScreen : PageGUI
 		{
 			if (isVertical)
 			{
-				num2++;
+				page++;
 			}
 			else
 			{
-				num2--;
+				page--;
 			}
 		}
-		this._targetPage = num2;
-		this._targetX = (float)(this._targetPage * Screen.width);
+		this._targetPage = page;
+		this._targetX = this._targetPage * Screen.width;
 		this._Panel(false);
 
-		if (_screenCalcGui != null && list != null)
+		if (_screenCalcGui != null && lines != null)
 		{
-			_screenCalcGui.SetTextLineAll(list);
-			_screenCalcGui.targetScroll = vector;
-			_screenCalcGui.scroll = vector;
+			_screenCalcGui.SetTextLineAll(lines);
+			_screenCalcGui.targetScroll = calcScroll;
+			_screenCalcGui.scroll = calcScroll;
 			this._activeRowIndex = this._screenCalcGui.TextLineCount() - 1;
 		}
 
 		if (_screenGraphGui != null)
 		{
-			if (vector2 != null)
+			if (bigPoint != null)
 			{
-				this._screenGraphGui.AddPoint(vector2.Value, 0, true);
+				this._screenGraphGui.AddPoint(bigPoint.Value, 0, true);
 			}
-			if (vector3 != null)
+			if (graphScroll != null)
 			{
-				this._screenGraphGui.scale = num;
-				this._screenGraphGui.targetScroll = vector3.Value;
-				this._screenGraphGui.scroll = vector3.Value;
+				this._screenGraphGui.scale = graphScale;
+				this._screenGraphGui.targetScroll = graphScroll.Value;
+				this._screenGraphGui.scroll = graphScroll.Value;
 			}
 		}
 
@@ -760,18 +759,18 @@ public class MainScreen : PageGUI
 
 	protected void _Clear()
 	{
-		foreach (ElementGUI current in this.root.GetElements())
+		foreach (ElementGUI element in this.root.GetElements())
 		{
-			current.Dispose();
+			element.Dispose();
 		}
-		using (List<MovieClip>.Enumerator enumerator2 = this._panels.GetEnumerator())
+		using (List<MovieClip>.Enumerator enumerator = this._panels.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (enumerator.MoveNext())
 			{
-				MovieClip current2 = enumerator2.Current;
-				if (current2.parent != null)
+				MovieClip panel = enumerator.Current;
+				if (panel.parent != null)
 				{
-					current2.parent.removeChild(current2);
+					panel.parent.removeChild(panel);
 				}
 			}
 		}
@@ -781,9 +780,9 @@ public class MainScreen : PageGUI
 	protected void _Init()
 	{
 		if (isVertical)
-			this._panelY = Reference.gui.height - (float)Reference.gui.width / _PANEL_KEYBORD_FACTOR;
+			this._panelY = Reference.gui.height - Reference.gui.width / _PANEL_KEYBORD_FACTOR;
 		else
-			this._panelY = Reference.gui.height - (float)Reference.gui.width / _PANEL_KEYBORD_FACTOR / 2;
+			this._panelY = Reference.gui.height - Reference.gui.width / _PANEL_KEYBORD_FACTOR / 2;
 
 		if (this._panelY < _PANEL_Y_MIN)
 			this._panelY = _PANEL_Y_MIN;
@@ -813,24 +812,24 @@ public class MainScreen : PageGUI
 			this._rootKeyboard.addChild(movieClip);
 		}
 
-		float num = this._GetButtonScale(new Rect(0f - Reference.gui.width, this._panelY, Reference.gui.width, Reference.gui.height - this._panelY), this.maskButtonPage0);
-		float num2 = Reference.gui.height - (this._BUTTON_CELL.y + this._SPACE.y) * num;
+		float buttonScale = this._GetButtonScale(new Rect(0f - Reference.gui.width, this._panelY, Reference.gui.width, Reference.gui.height - this._panelY), this.maskButtonPage0);
+		float graphBottom = Reference.gui.height - (this._BUTTON_CELL.y + this._SPACE.y) * buttonScale;
 
-		movieClip = this._InitGraphBorder(new Rect((float)Reference.gui.width, 0f + _bannerSizeGraph, (float)Reference.gui.width, num2 - _bannerSizeGraph));
+		movieClip = this._InitGraphBorder(new Rect(Reference.gui.width, 0f + _bannerSizeGraph, Reference.gui.width, graphBottom - _bannerSizeGraph));
 		this._panels.Add(movieClip);
 		this._rootGraph.addChild(movieClip);
 		if (isVertical)
 		{
 
-			movieClip = this._InitButtonBorder(new Rect(Reference.gui.width, num2 - _SPACE_BORDER.y, (float)Reference.gui.width, Reference.gui.height - this._panelY), this.maskButtonPage2, 1);
+			movieClip = this._InitButtonBorder(new Rect(Reference.gui.width, graphBottom - _SPACE_BORDER.y, Reference.gui.width, Reference.gui.height - this._panelY), this.maskButtonPage2, 1);
 			this._panels.Add(movieClip);
 			this._rootKeyboard2.addChild(movieClip);
 		} else
 		{
-			movieClip = this._InitButtonBorder(new Rect(Reference.gui.width, num2 - _SPACE_BORDER.y, (float)Reference.gui.width / 2, Reference.gui.height - this._panelY + this._SPACE_BORDER.y), this.maskButtonPage2, 1);
+			movieClip = this._InitButtonBorder(new Rect(Reference.gui.width, graphBottom - _SPACE_BORDER.y, Reference.gui.width / 2, Reference.gui.height - this._panelY + this._SPACE_BORDER.y), this.maskButtonPage2, 1);
 			this._panels.Add(movieClip);
 			this._rootKeyboard2.addChild(movieClip);
-			movieClip = this._InitScreenHistoryBorder(new Rect(Reference.gui.width * 1.5f, num2 - _SPACE_BORDER.y, Reference.gui.width / 2f, Reference.gui.height - this._panelY + this._SPACE_BORDER.y));
+			movieClip = this._InitScreenHistoryBorder(new Rect(Reference.gui.width * 1.5f, graphBottom - _SPACE_BORDER.y, Reference.gui.width / 2f, Reference.gui.height - this._panelY + this._SPACE_BORDER.y));
 			this._panels.Add(movieClip);
 			this._rootScreenHistory.addChild(movieClip);
 		}
@@ -933,8 +932,8 @@ public class MainScreen : PageGUI
 
 	protected float _GetButtonScale(Rect rect, int[,] mask)
 	{
-		float a = rect.width / (float)mask.GetLength(1) / (this._BUTTON_CELL.x + this._SPACE.x);
-		float b = rect.height / (float)mask.GetLength(0) / (this._BUTTON_CELL.y + this._SPACE.y);
+		float a = rect.width / mask.GetLength(1) / (this._BUTTON_CELL.x + this._SPACE.x);
+		float b = rect.height / mask.GetLength(0) / (this._BUTTON_CELL.y + this._SPACE.y);
 		return Mathf.Min(a, b);
 	}
 
@@ -954,7 +953,7 @@ public class MainScreen : PageGUI
 
 	protected MovieClip _InitButton(float scale, Rect rect, int[,] mask, int panel)
 	{
-		Vector2 vector = Vector2.zero;
+		Vector2 savePoint = Vector2.zero;
 		MovieClip movieClip = this.CreateMC("Empty");
 		for (int i = 0; i < mask.GetLength(0); i++)
 		{
@@ -962,20 +961,20 @@ public class MainScreen : PageGUI
 			{
 				if (mask[i, j] != -1)
 				{
-					Vector2 pos = new Vector2(Mathf.Floor(rect.x + (rect.width + this._SPACE.x) / (float)(mask.GetLength(1) - 1) * (float)j), Mathf.Floor(rect.y + (rect.height + this._SPACE.y) / (float)(mask.GetLength(0) - 1) * (float)i));
+					Vector2 pos = new Vector2(Mathf.Floor(rect.x + (rect.width + this._SPACE.x) / (mask.GetLength(1) - 1) * j), Mathf.Floor(rect.y + (rect.height + this._SPACE.y) / (mask.GetLength(0) - 1) * i));
 					if (mask[i, j] != -2)
 					{
-						this.ConfigButton(movieClip, mask[i, j], scale, ref pos, ref vector, panel);
+						this.ConfigButton(movieClip, mask[i, j], scale, ref pos, ref savePoint, panel);
 						if (mask[i, j] == 17)
 						{
-							this.ConfigButton(movieClip, 37, scale, ref pos, ref vector, panel);
-							this.ConfigButton(movieClip, 38, scale, ref pos, ref vector, panel);
-							this.ConfigButton(movieClip, 39, scale, ref pos, ref vector, panel);
+							this.ConfigButton(movieClip, 37, scale, ref pos, ref savePoint, panel);
+							this.ConfigButton(movieClip, 38, scale, ref pos, ref savePoint, panel);
+							this.ConfigButton(movieClip, 39, scale, ref pos, ref savePoint, panel);
 						}
 					}
 					else
 					{
-						vector = pos;
+						savePoint = pos;
 					}
 				}
 			}
@@ -1230,10 +1229,10 @@ public class MainScreen : PageGUI
 		this._rowStringLastHack = this._rowString;
 		this._screenCalcGui.targetScroll += new Vector2(0f, -10000f);
 		Vector2 textLineSize = this._screenCalcGui.GetTextLineSize(this._screenCalcGui.TextLineCount() - 1);
-		float num = this._screenCalcGui.rect.width - textLineSize.x - this._screenCalcGui.borderText.x - this._screenCalcGui.borderClip.x;
-		if (num < 0f)
+		float room = this._screenCalcGui.rect.width - textLineSize.x - this._screenCalcGui.borderText.x - this._screenCalcGui.borderClip.x;
+		if (room < 0f)
 		{
-			this._screenCalcGui.targetScroll += new Vector2(num, 0f);
+			this._screenCalcGui.targetScroll += new Vector2(room, 0f);
 		}
 		this._screenCalcGui.ClampScroll();
 	}
@@ -1288,12 +1287,12 @@ public class MainScreen : PageGUI
 			break;
 
 		case 41:
-			decimal item;
-			if (decimal.TryParse(this._textLabel.text, NumberStyles.Number, CultureInfo.InvariantCulture, out item))
+			decimal x;
+			if (decimal.TryParse(this._textLabel.text, NumberStyles.Number, CultureInfo.InvariantCulture, out x))
 			{
-				List<decimal> list = new List<decimal>();
-				list.Add(item);
-				this._AddPointAndGetResult(list, false, true);
+				List<decimal> points = new List<decimal>();
+				points.Add(x);
+				this._AddPointAndGetResult(points, false, true);
 			}
 			this._Panel(false);
 			break;
@@ -1336,9 +1335,9 @@ public class MainScreen : PageGUI
 			this._isPanelOpen = isOpen;
 			if (this._isPanelOpen)
 			{
-				float buttonScale = this._GetButtonScale(new Rect((float)(-(float)Reference.gui.width), this._panelY, (float)Reference.gui.width, (float)Reference.gui.height - this._panelY), this.maskButtonPage0);
-				float num = (this._BUTTON_CELL.y + this._SPACE.y) * buttonScale;
-				this._targetY -= num * (float)this.maskButtonPage2.GetLength(1);
+				float buttonScale = this._GetButtonScale(new Rect(-Reference.gui.width, this._panelY, Reference.gui.width, Reference.gui.height - this._panelY), this.maskButtonPage0);
+				float rowHeight = (this._BUTTON_CELL.y + this._SPACE.y) * buttonScale;
+				this._targetY -= rowHeight * this.maskButtonPage2.GetLength(1);
 			}
 			else
 			{
@@ -1374,8 +1373,7 @@ public class MainScreen : PageGUI
 
 	private bool _IsRule_Minus()
 	{
-		bool flag = this._IsCanAddRowLastResult() || this._Check_IsEmpty() || this._Check_IsFun() || this._Check_IsStartCenterFraction() || this._Check_IsEndNumber() || this._Check_Isbkt() || this._Check_IsEndConst() || this._Check_IsEndFraction() || this._Check_IsEndM() || this._Check_IsEndMathSExceptDoubleMinus() || this._Check_IsX();
-		return flag;
+		return this._IsCanAddRowLastResult() || this._Check_IsEmpty() || this._Check_IsFun() || this._Check_IsStartCenterFraction() || this._Check_IsEndNumber() || this._Check_Isbkt() || this._Check_IsEndConst() || this._Check_IsEndFraction() || this._Check_IsEndM() || this._Check_IsEndMathSExceptDoubleMinus() || this._Check_IsX();
 	}
 
 	private bool _IsRule_Procent()
@@ -1565,15 +1563,15 @@ public class MainScreen : PageGUI
 				}
 				if (results != null)
 				{
-					string text = string.Empty;
+					string line = string.Empty;
 					for (int i = 0; i < results.Length; i++)
 					{
-						text = text + "=" + results[i];
+						line = line + "=" + results[i];
 					}
 					this._lastResult = results[results.Length - 1];
 					this._RefreshCurrentLine(false);
 					string rowStringLast = this._rowString;
-					this._AddText(text);
+					this._AddText(line);
 					this._Clear_State();
 					this._rowStringLast = rowStringLast;
 				}
@@ -1749,10 +1747,10 @@ public class MainScreen : PageGUI
 				}
 				else
 				{
-					int num;
-					int num2;
-					this._SelectBlock(this._rowString, this._activeStringIndex, out num, out num2);
-					this._activeStringIndex = num2 + 1;
+					int start;
+					int end;
+					this._SelectBlock(this._rowString, this._activeStringIndex, out start, out end);
+					this._activeStringIndex = end + 1;
 					this._fractionDeep--;
 				}
 				this._RefreshCurrentLine(true);
@@ -1794,16 +1792,16 @@ public class MainScreen : PageGUI
 
 	protected void _RefreshButton()
 	{
-		for (int i = 0; i < 40; i++)
+		for (int i = 0; i < this._listButton.Length; i++)
 		{
 			if (this._listButton[i] != null)
 			{
 				ButtonGUI buttonGUI = this.root.GetElement("Button_" + i) as ButtonGUI;
 				if (buttonGUI != null)
 				{
-					bool flag = this._IsNotMax() && this._listButton[i]();
-					buttonGUI.active = flag;
-					buttonGUI.mc.alpha = ((!flag) ? 0.5f : 1f);
+					bool isActive = this._IsNotMax() && this._listButton[i]();
+					buttonGUI.active = isActive;
+					buttonGUI.mc.alpha = ((!isActive) ? 0.5f : 1f);
 				}
 			}
 		}
@@ -1852,9 +1850,9 @@ public class MainScreen : PageGUI
 			}
 			if (this._rowString[this._activeStringIndex - 1] == '}')
 			{
-				int num;
-				this._SelectBlockSC(this._rowString, this._activeStringIndex - 1, out num);
-				if (this._IsBefoFun(this._rowString, num - 1))
+				int start;
+				this._SelectBlockSC(this._rowString, this._activeStringIndex - 1, out start);
+				if (this._IsBefoFun(this._rowString, start - 1))
 				{
 					this._Insert("(");
 				}
@@ -1926,11 +1924,11 @@ public class MainScreen : PageGUI
 			}
 			if (c == ']' || c == '[' || c == '|')
 			{
-				int num;
-				int num2;
-				this._SelectBlock(this._rowString, this._activeStringIndex - 1, out num, out num2);
-				this._activeStringIndex = num;
-				this._rowString = this._rowString.Remove(num, num2 - num + 1);
+				int start;
+				int end;
+				this._SelectBlock(this._rowString, this._activeStringIndex - 1, out start, out end);
+				this._activeStringIndex = start;
+				this._rowString = this._rowString.Remove(start, end - start + 1);
 				this._fractionDeep--;
 			}
 			else if (c == '~')
@@ -1947,18 +1945,18 @@ public class MainScreen : PageGUI
 			}
 			else if (c == '}')
 			{
-				int num3 = -1;
+				int depth = -1;
 				for (int j = this._activeStringIndex - 2; j >= 0; j--)
 				{
 					if (this._rowString[j] == '{')
 					{
-						num3++;
+						depth++;
 					}
 					if (this._rowString[j] == '}')
 					{
-						num3--;
+						depth--;
 					}
-					if (num3 == 0)
+					if (depth == 0)
 					{
 						this._rowString = this._rowString.Remove(j, this._activeStringIndex - j);
 						this._activeStringIndex = j;
@@ -1972,18 +1970,18 @@ public class MainScreen : PageGUI
 			}
 			else if (c == '{')
 			{
-				int num4 = 1;
+				int depth = 1;
 				for (int k = this._activeStringIndex; k < this._rowString.Length; k++)
 				{
 					if (this._rowString[k] == '{')
 					{
-						num4++;
+						depth++;
 					}
 					if (this._rowString[k] == '}')
 					{
-						num4--;
+						depth--;
 					}
-					if (num4 == 0)
+					if (depth == 0)
 					{
 						this._rowString = this._rowString.Remove(k - 2, k - this._activeStringIndex + 2);
 						this._activeStringIndex = k - 2;
@@ -2046,24 +2044,24 @@ public class MainScreen : PageGUI
 	{
 		if (this._activeStringIndex < this._rowString.Length)
 		{
-			int num = this._activeStringIndex;
-			while (num > 0 && (this._rowString[num] == 'E' || (this._rowString[num] == '#' || this._rowString[num] == '|' || this._rowString[num] == ']')))
+			int index = this._activeStringIndex;
+			while (index > 0 && (this._rowString[index] == 'E' || (this._rowString[index] == '#' || this._rowString[index] == '|' || this._rowString[index] == ']')))
 			{
-				num--;
+				index--;
 			}
-			bool flag = num > 0 && this._rowString[num] == '}' && this._rowString[num - 1] == '&';
-			bool flag2 = num > 0 && this._rowString[num] == '~' && (this._rowString[num - 1] == 'n' || this._rowString[num - 1] == 's');
-			bool flag3 = this._rowString[num] == '{' || (num > 0 && this._rowString[num - 1] == '{');
-			bool flag4 = false;
-			if (this._rowString[num] == '}')
+			bool isRoot = index > 0 && this._rowString[index] == '}' && this._rowString[index - 1] == '&';
+			bool isFunction = index > 0 && this._rowString[index] == '~' && (this._rowString[index - 1] == 'n' || this._rowString[index - 1] == 's');
+			bool isBlockStart = this._rowString[index] == '{' || (index > 0 && this._rowString[index - 1] == '{');
+			bool isLog = false;
+			if (this._rowString[index] == '}')
 			{
-				int num2 = 0;
-				if (this._SelectBlockSC(this._rowString, num, out num2))
+				int start = 0;
+				if (this._SelectBlockSC(this._rowString, index, out start))
 				{
-					flag4 = this._IsLog(num2 - 1);
+					isLog = this._IsLog(start - 1);
 				}
 			}
-			return !this._Check_IsEndMathS(this._rowString[num]) && this._rowString[num] != '(' && this._rowString[num] != '[' && !flag && !flag2 && !flag3 && !flag4;
+			return !this._Check_IsEndMathS(this._rowString[index]) && this._rowString[index] != '(' && this._rowString[index] != '[' && !isRoot && !isFunction && !isBlockStart && !isLog;
 		}
 		return false;
 	}
@@ -2095,18 +2093,18 @@ public class MainScreen : PageGUI
 
 	protected bool _SelectBlockSC(string str, int end, out int start)
 	{
-		int num = 0;
+		int depth = 0;
 		for (int i = end; i >= 0; i--)
 		{
 			if (str[i] == '}')
 			{
-				num++;
+				depth++;
 			}
 			if (str[i] == '{')
 			{
-				num--;
+				depth--;
 			}
-			if (num == 0)
+			if (depth == 0)
 			{
 				start = i;
 				return true;
@@ -2118,18 +2116,18 @@ public class MainScreen : PageGUI
 
 	protected bool _SelectBlockTo2(string str, int st, out int ret)
 	{
-		int num = 0;
+		int depth = 0;
 		for (int i = st; i < this._rowString.Length; i++)
 		{
 			if (this._rowString[i] == ']')
 			{
-				num++;
+				depth++;
 			}
 			if (this._rowString[i] == '[')
 			{
-				num--;
+				depth--;
 			}
-			if (num == 0 && this._rowString[i] == '|')
+			if (depth == 0 && this._rowString[i] == '|')
 			{
 				ret = i + 2;
 				return true;
@@ -2147,18 +2145,18 @@ public class MainScreen : PageGUI
 		if (c == ']')
 		{
 			end = st;
-			int num = 0;
+			int depth = 0;
 			for (int i = st; i >= 0; i--)
 			{
 				if (this._rowString[i] == ']')
 				{
-					num++;
+					depth++;
 				}
 				if (this._rowString[i] == '[')
 				{
-					num--;
+					depth--;
 				}
-				if (num == 0)
+				if (depth == 0)
 				{
 					start = i;
 					return;
@@ -2169,18 +2167,18 @@ public class MainScreen : PageGUI
 		if (c == '[')
 		{
 			start = st;
-			int num2 = 0;
+			int depth = 0;
 			for (int j = st; j < this._rowString.Length; j++)
 			{
 				if (this._rowString[j] == ']')
 				{
-					num2++;
+					depth++;
 				}
 				if (this._rowString[j] == '[')
 				{
-					num2--;
+					depth--;
 				}
-				if (num2 == 0)
+				if (depth == 0)
 				{
 					end = j;
 					return;
@@ -2190,35 +2188,35 @@ public class MainScreen : PageGUI
 		}
 		if (c == '|')
 		{
-			int num3 = -1;
+			int depth = -1;
 			for (int k = st; k < this._rowString.Length; k++)
 			{
 				if (this._rowString[k] == ']')
 				{
-					num3++;
+					depth++;
 				}
 				if (this._rowString[k] == '[')
 				{
-					num3--;
+					depth--;
 				}
-				if (num3 == 0)
+				if (depth == 0)
 				{
 					end = k;
 					break;
 				}
 			}
-			num3 = 1;
+			depth = 1;
 			for (int l = st; l >= 0; l--)
 			{
 				if (this._rowString[l] == ']')
 				{
-					num3++;
+					depth++;
 				}
 				if (this._rowString[l] == '[')
 				{
-					num3--;
+					depth--;
 				}
-				if (num3 == 0)
+				if (depth == 0)
 				{
 					start = l;
 					return;
@@ -2229,12 +2227,11 @@ public class MainScreen : PageGUI
 
 	protected bool _Check_IsCanDot()
 	{
-		string rowString = this._rowString;
 		for (int i = this._activeStringIndex - 1; i >= 0; i--)
 		{
-			if (!this._Check_IsNumber(rowString[i]) && !this._Check_IsFractionSymFraction(rowString[i]))
+			if (!this._Check_IsNumber(this._rowString[i]) && !this._Check_IsFractionSymFraction(this._rowString[i]))
 			{
-				return !this._Check_IsDot(rowString[i]);
+				return !this._Check_IsDot(this._rowString[i]);
 			}
 		}
 		return true;
@@ -2247,74 +2244,62 @@ public class MainScreen : PageGUI
 
 	protected bool _Check_IsDot()
 	{
-		string rowString = this._rowString;
-		return rowString.Length > 0 && rowString[this._activeStringIndex - 1] == '.';
+		return this._rowString.Length > 0 && this._rowString[this._activeStringIndex - 1] == '.';
 	}
 
 	protected bool _Check_IsEndBlock()
 	{
-		string rowString = this._rowString;
-		return rowString.Length >= 1 && rowString[this._activeStringIndex - 1] == '}';
+		return this._rowString.Length >= 1 && this._rowString[this._activeStringIndex - 1] == '}';
 	}
 
 	protected bool _Check_IsEndConst()
 	{
-		string rowString = this._rowString;
-		return rowString.Length >= 3 && (rowString[this._activeStringIndex - 1] == '~' && ((rowString[this._activeStringIndex - 2] == 'i' && rowString[this._activeStringIndex - 3] == 'p') || (rowString[this._activeStringIndex - 2] == ' ' && rowString[this._activeStringIndex - 3] == 'e')));
+		return this._rowString.Length >= 3 && (this._rowString[this._activeStringIndex - 1] == '~' && ((this._rowString[this._activeStringIndex - 2] == 'i' && this._rowString[this._activeStringIndex - 3] == 'p') || (this._rowString[this._activeStringIndex - 2] == ' ' && this._rowString[this._activeStringIndex - 3] == 'e')));
 	}
 
 	protected bool _Check_IsEndFraction()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && rowString[this._activeStringIndex - 1] == ']';
+		return this._rowString.Length != 0 && this._rowString[this._activeStringIndex - 1] == ']';
 	}
 
 	protected bool _Check_IsStartCenterFraction()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && ((rowString[this._activeStringIndex - 1] == '#') ? (this._activeStringIndex - 2 >= 0 && (rowString[this._activeStringIndex - 2] == '[' || rowString[this._activeStringIndex - 2] == '|')) : (rowString[this._activeStringIndex - 1] == '[' || rowString[this._activeStringIndex - 1] == '|'));
+		return this._rowString.Length != 0 && ((this._rowString[this._activeStringIndex - 1] == '#') ? (this._activeStringIndex - 2 >= 0 && (this._rowString[this._activeStringIndex - 2] == '[' || this._rowString[this._activeStringIndex - 2] == '|')) : (this._rowString[this._activeStringIndex - 1] == '[' || this._rowString[this._activeStringIndex - 1] == '|'));
 	}
 
 	protected bool _Check_IsCenterFraction()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && (rowString[this._activeStringIndex - 1] == '#' ? (this._activeStringIndex - 2 >= 0 && rowString[this._activeStringIndex - 2] == '|') : (rowString[this._activeStringIndex - 1] == '|'));
+		return this._rowString.Length != 0 && (this._rowString[this._activeStringIndex - 1] == '#' ? (this._activeStringIndex - 2 >= 0 && this._rowString[this._activeStringIndex - 2] == '|') : (this._rowString[this._activeStringIndex - 1] == '|'));
 	}
 
 	protected bool _Check_Isbkt()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && (rowString[this._activeStringIndex - 1] == ')' || rowString[this._activeStringIndex - 1] == '(');
+		return this._rowString.Length != 0 && (this._rowString[this._activeStringIndex - 1] == ')' || this._rowString[this._activeStringIndex - 1] == '(');
 	}
 
 	protected bool _Check_IsX()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && rowString[this._activeStringIndex - 1] == 'X';
+		return this._rowString.Length != 0 && this._rowString[this._activeStringIndex - 1] == 'X';
 	}
 
 	protected bool _Check_IsbktEnd()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && rowString[this._activeStringIndex - 1] == ')';
+		return this._rowString.Length != 0 && this._rowString[this._activeStringIndex - 1] == ')';
 	}
 
 	protected bool _Check_IsbktStart()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && rowString[this._activeStringIndex - 1] == '(';
+		return this._rowString.Length != 0 && this._rowString[this._activeStringIndex - 1] == '(';
 	}
 
 	protected bool _Check_IsEndM()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && rowString[this._activeStringIndex - 1] == 'M';
+		return this._rowString.Length != 0 && this._rowString[this._activeStringIndex - 1] == 'M';
 	}
 
 	protected bool _Check_IsEndUD()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && (rowString[this._activeStringIndex - 1] == 'U' || rowString[this._activeStringIndex - 1] == 'D');
+		return this._rowString.Length != 0 && (this._rowString[this._activeStringIndex - 1] == 'U' || this._rowString[this._activeStringIndex - 1] == 'D');
 	}
 
 	protected bool _Check_IsFractionSymFraction(char ch)
@@ -2324,24 +2309,23 @@ public class MainScreen : PageGUI
 
 	protected bool _Check_IsFun()
 	{
-		string rowString = this._rowString;
-		return rowString.Length != 0 && (rowString[this._activeStringIndex - 1] == '~' && !this._Check_IsEndConst());
+		return this._rowString.Length != 0 && (this._rowString[this._activeStringIndex - 1] == '~' && !this._Check_IsEndConst());
 	}
 
 	protected bool _Check_IsMin20()
 	{
-		int num = 0;
+		int digits = 0;
 		for (int i = this._activeStringIndex - 1; i >= 0; i--)
 		{
 			if (this._Check_IsNumber(this._rowString[i]) || this._Check_IsDot(this._rowString[i]))
 			{
-				num++;
+				digits++;
 			}
 			else
 			{
 				return true;
 			}
-			if (num >= 20)
+			if (digits >= 20)
 			{
 				return false;
 			}
@@ -2351,25 +2335,22 @@ public class MainScreen : PageGUI
 
 	protected bool _Check_IsEndNumber()
 	{
-		string rowString = this._rowString;
-		if (rowString.Length == 0)
+		if (this._rowString.Length == 0)
 		{
 			return false;
 		}
-		char ch = rowString[this._activeStringIndex - 1];
+		char ch = this._rowString[this._activeStringIndex - 1];
 		return this._Check_IsNumber(ch);
 	}
 
 	protected bool _Check_IsEndMathSExceptDoubleMinus()
 	{
-		string rowString = this._rowString;
-		return !(rowString.Length == 0) && (this._Check_IsEndMathS(rowString[this._activeStringIndex - 1]) && (this._activeStringIndex > 1 && rowString[this._activeStringIndex - 2] != '-'));
+		return !(this._rowString.Length == 0) && (this._Check_IsEndMathS(this._rowString[this._activeStringIndex - 1]) && (this._activeStringIndex > 1 && this._rowString[this._activeStringIndex - 2] != '-'));
 	}
 
 	protected bool _Check_IsEndMathS()
 	{
-		string rowString = this._rowString;
-		return !(rowString.Length == 0) && this._Check_IsEndMathS(rowString[this._activeStringIndex - 1]);
+		return !(this._rowString.Length == 0) && this._Check_IsEndMathS(this._rowString[this._activeStringIndex - 1]);
 	}
 
 	protected bool _Check_IsEndMathS(char ch)
