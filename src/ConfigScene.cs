@@ -1,11 +1,10 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class ConfigScene : MonoBehaviour
 {
 	private void Awake()
 	{
-		UnityEngine.Screen.orientation = ScreenOrientation.LandscapeRight;
+		Screen.orientation = ScreenOrientation.LandscapeRight;
 	}
 
 	private void Start()
@@ -15,7 +14,7 @@ public class ConfigScene : MonoBehaviour
 
 	private void _Rotate()
 	{
-		UnityEngine.Screen.orientation = ScreenOrientation.AutoRotation;
+		Screen.orientation = ScreenOrientation.AutoRotation;
 		Application.LoadLevel("Main");
 	}
 }

@@ -20,21 +20,21 @@ public static class FontManager
 		}
 	}
 
-	private static Dictionary<string, FontManager.FontInfo> _fontsByName;
+	private static Dictionary<string, FontInfo> _fontsByName;
     private static string _path;
 
     public static void LoadFile(string path, string family)
     {
-        FontManager.LoadFile(path + string.Format("Shared_Font_{0}.swf", family));
+        LoadFile(path + string.Format("Shared_Font_{0}.swf", family));
     }
 
     public static void LoadFile(string path) {
-        if (FontManager._path != path)
+        if (_path != path)
         {
-            FontManager._fontsByName = new Dictionary<string, FontManager.FontInfo>();
-            if (!string.IsNullOrEmpty(FontManager._path))
+            _fontsByName = new Dictionary<string, FontInfo>();
+            if (!string.IsNullOrEmpty(_path))
             {
-                MovieClipPlayer.unloadSwf(FontManager._path);
+                MovieClipPlayer.unloadSwf(_path);
             }
             MovieClipPlayer.preloadSWF(path);
             MovieClip mc = new MovieClip(path, "FontExtern");
@@ -46,21 +46,21 @@ public static class FontManager
                     TextField textField = mc.getChildAt(i) as TextField;
                 	if (textField != null)
                     {
-                        FontManager._AddFont(new FontManager.FontInfo(name, textField.textFormat));
+                        _AddFont(new FontInfo(name, textField.textFormat));
                     }
                 }
             }
-            FontManager._path = path;
+            _path = path;
         }
     }
 
     public static void Set(TextField label, string key, uint size)
     {
-        string key2 = Localization.Get("FontFamily") + "_" + size;
-    	FontManager.FontInfo fontInfo;
-        if (FontManager._fontsByName.TryGetValue(key2, out fontInfo))
+        string fontKey = Localization.Get("FontFamily") + "_" + size;
+    	FontInfo fontInfo;
+        if (_fontsByName.TryGetValue(fontKey, out fontInfo))
         {
-            TextFormat textFormat = FontManager._Clone<TextFormat>(fontInfo.textFormat);
+            TextFormat textFormat = _Clone<TextFormat>(fontInfo.textFormat);
             textFormat.align = label.textFormat.align;
             textFormat.color = label.textFormat.color;
             label.textFormat = textFormat;
@@ -69,7 +69,7 @@ public static class FontManager
     }
 
     private static T _Clone<T>(T obj) where T : new() {
-    	T t = Activator.CreateInstance<T>();
+    	T t = new T();
         FieldInfo[] fields = obj.GetType().GetFields();
         for (int i = 0; i < fields.Length; i++)
         {
@@ -78,7 +78,7 @@ public static class FontManager
         return t;
     }
 
-    private static void _AddFont(FontManager.FontInfo fi) {
-        FontManager._fontsByName.Add(fi.name, fi);
+    private static void _AddFont(FontInfo fi) {
+        _fontsByName.Add(fi.name, fi);
     }
 }

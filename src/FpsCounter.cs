@@ -37,14 +37,14 @@ public class FpsCounter : MonoBehaviour
 	{
 		try
 		{
-			this._deltaTime = (float)(Environment.TickCount - this._tempTime) / 1000f;
+			this._deltaTime = (Environment.TickCount - this._tempTime) / 1000f;
 			this._timeleft -= this._deltaTime;
-			this._accum += 1f / UnityEngine.Mathf.Clamp(this._deltaTime, 0.001f, float.PositiveInfinity);
+			this._accum += 1f / Mathf.Clamp(this._deltaTime, 0.001f, float.PositiveInfinity);
 			this._frames += 1u;
 			this._tempTime = Environment.TickCount;
 			if (this._timeleft <= 0.0)
 			{
-				this._fps = (int)(this._accum / (double)this._frames);
+				this._fps = (int)(this._accum / this._frames);
 				this._timeleft = this._updateInterval;
 				this._accum = 0.0;
 				this._frames = 0u;
@@ -60,7 +60,7 @@ public class FpsCounter : MonoBehaviour
 
 	protected void OnGUI()
 	{
-		if (UnityEngine.GUI.Button(new Rect(10f,  (float)(Screen.height - 40), 80f, 30f), "fps: " + this.fps))
+		if (GUI.Button(new Rect(10f, Screen.height - 40, 80f, 30f), "fps: " + this.fps))
 		{
 			Application.LoadLevel(Application.loadedLevel);
 		}
