@@ -25,7 +25,7 @@ public class App : Reference
 			Localization.SetActiveLanguage("English");
 		}
 
-		FontManager.LoadFile("Flash/HelpScreen.swf");
+		FontManager.LoadFile(GUIManager.PATH_FLASH + "HelpScreen.swf");
 
 		sound[AudioOption.GLOBAL].volume = 0.3f;
 	}
