@@ -180,36 +180,36 @@ public class MainScreen : PageGUI
 	protected override void OnAwake()
 	{
 		base.OnAwake();
-		Reference.mess.Listen(GUIEvent.ADS_SHOW_BANNER, new Action<MessageEvent>(_AdsShowBanner_Event));
+		Reference.mess.Listen(GUIEvent.ADS_SHOW_BANNER, _AdsShowBanner_Event);
 
 		Reference.gui.scale = 1f;
 		for (int i = 0; i < 10; i++)
 		{
-			this._listButton[i] = new Func<bool>(this._IsRule_Nums);
+			this._listButton[i] = this._IsRule_Nums;
 		}
 
-		this._listButton[11] = new Func<bool>(this._IsRule_Cos);
-		this._listButton[12] = new Func<bool>(this._IsRule_Div);
-		this._listButton[13] = new Func<bool>(this._IsRule_Dot);
-		this._listButton[14] = new Func<bool>(this._IsRule_Fract);
-		this._listButton[15] = new Func<bool>(this._IsRule_E);
-		this._listButton[18] = new Func<bool>(this._IsRule_OpenBkt);
-		this._listButton[19] = new Func<bool>(this._IsRule_Ln);
-		this._listButton[20] = new Func<bool>(this._IsRule_Log);
-		this._listButton[21] = new Func<bool>(this._IsRule_Minus);
-		this._listButton[22] = new Func<bool>(this._IsRule_Mul);
-		this._listButton[23] = new Func<bool>(this._IsRule_Factorial);
-		this._listButton[24] = new Func<bool>(this._IsRule_Procent);
-		this._listButton[25] = new Func<bool>(this._IsRule_Pi);
-		this._listButton[26] = new Func<bool>(this._IsRule_Plus);
-		this._listButton[29] = new Func<bool>(this._IsRule_CloseBkt);
-		this._listButton[30] = new Func<bool>(this._IsRule_Sin);
-		this._listButton[31] = new Func<bool>(this._IsRule_Sqrt3);
-		this._listButton[32] = new Func<bool>(this._IsRule_Sqrt);
-		this._listButton[33] = new Func<bool>(this._IsRule_Tan);
-		this._listButton[34] = new Func<bool>(this._IsRule_Pow2);
-		this._listButton[35] = new Func<bool>(this._IsRule_X);
-		this._listButton[36] = new Func<bool>(this._IsRule_Pow);
+		this._listButton[11] = this._IsRule_Cos;
+		this._listButton[12] = this._IsRule_Div;
+		this._listButton[13] = this._IsRule_Dot;
+		this._listButton[14] = this._IsRule_Fract;
+		this._listButton[15] = this._IsRule_E;
+		this._listButton[18] = this._IsRule_OpenBkt;
+		this._listButton[19] = this._IsRule_Ln;
+		this._listButton[20] = this._IsRule_Log;
+		this._listButton[21] = this._IsRule_Minus;
+		this._listButton[22] = this._IsRule_Mul;
+		this._listButton[23] = this._IsRule_Factorial;
+		this._listButton[24] = this._IsRule_Procent;
+		this._listButton[25] = this._IsRule_Pi;
+		this._listButton[26] = this._IsRule_Plus;
+		this._listButton[29] = this._IsRule_CloseBkt;
+		this._listButton[30] = this._IsRule_Sin;
+		this._listButton[31] = this._IsRule_Sqrt3;
+		this._listButton[32] = this._IsRule_Sqrt;
+		this._listButton[33] = this._IsRule_Tan;
+		this._listButton[34] = this._IsRule_Pow2;
+		this._listButton[35] = this._IsRule_X;
+		this._listButton[36] = this._IsRule_Pow;
 	}
 
 	protected void OnStart()
@@ -1093,7 +1093,7 @@ public class MainScreen : PageGUI
 		if (id != 10)
 			return;
 
-		this.LateCall(this._TIME_TO_RESET, new Action(this._ResetAll_Event));
+		this.LateCall(this._TIME_TO_RESET, this._ResetAll_Event);
 	}
 
 	protected void _ButtonUp(int id)
@@ -1101,7 +1101,7 @@ public class MainScreen : PageGUI
 		if (id != 10)
 			return;
 
-		this.BreakLateCall(new Action(this._ResetAll_Event));
+		this.BreakLateCall(this._ResetAll_Event);
 	}
 
 	protected void _ResetAll_Event()
@@ -1124,7 +1124,7 @@ public class MainScreen : PageGUI
 
 		try {
 			if (Reference.mess != null)
-				Reference.mess.Remove(GUIEvent.ADS_SHOW_BANNER, new Action<MessageEvent>(_AdsShowBanner_Event));
+				Reference.mess.Remove(GUIEvent.ADS_SHOW_BANNER, _AdsShowBanner_Event);
 		} catch(Exception) { }
 	}
 
